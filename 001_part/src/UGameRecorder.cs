@@ -18,6 +18,7 @@ public class UGameRecorder {
 		}
 		return _instance;
 	}}
+	public static UGameRecorder instance { get { return _; } }
 
 	public const float REPLAY_DURATION = 7f;
 	public const int MAX_TARGETS = 26;

@@ -129,7 +129,7 @@ namespace Game {
 			}
 			return ok;
 		}
-		public static IEnumerable _PassSearch_( Player player, float passTime, float passDistance, int start, int end, float friendSpeedFactor ) {
+		public static IEnumerable _PassSearch_( Player player, float passTime, float passDistance, int start, int end, float friendSpeedFactor = 1f ) {
 			Vector3 fromPos = Ball.inPlay.pos;
 			Vector3 targetDir = player.captain.targetGoalPosition-player.pos;
 			// Mirrors the fan by the side the player is moving toward relative to the goal line,

@@ -373,7 +373,7 @@ namespace Game
             while (Loop())
             {
                 var target = captain.GetTacticalPosition_GoalKick(this);
-                var d = RunTowardsAndStop(target);
+                var d = RunTowardsAndStop(target, false, 5f);
                 if (d < 0.1f)
                 {
                     vel = Vector3.zero;

@@ -616,7 +616,7 @@ namespace Game
 				}
 			}
 
-			OneShotAnim_Thread animThread = new OneShotAnim_Thread(this, UAnimData.mDB.contacts[best].animIdx);
+			OneShotAnim_Thread animThread = new OneShotAnim_Thread(this, UAnimData.mDB.contacts[best].animIdx, false, false);
 			AddThread(animThread);
 
 			while(Loop()) {

@@ -598,7 +598,7 @@ namespace Game
 			}
 		}
 
-		private IEnumerable _Shoot_(Vector3 d, bool lob = false, bool freekick = false, Action onKick = null)
+		private IEnumerable _Shoot_(Vector3 d, bool lob = false, bool freekick = false, System.Action onKick = null)
 		{
 			bool interruptable = true;
 			bool saveBusy = this.busy;
@@ -645,14 +645,14 @@ namespace Game
 				// The pause scales with speed, clamped to [0.2, 0.4]. For example, speed 3 gives
 				// 0.3 s.
 				float dafiedTime = Mathf.Clamp(newVel.magnitude / 10f, 0.2f, 0.4f);
-				yield return _PauseWait_(dafiedTime, lockControl:true);
+				yield return _PauseWait_(dafiedTime, allowInterruption:false);
 				interruptable = true;
 			}
 			else
 			{
 				// Capped at 0.5 s with no lower bound, so a stationary player does not pause.
 				float age = Mathf.Min (0.5f, vel.magnitude / 10f);
-				yield return _PauseWait_(age, lockControl:true);
+				yield return _PauseWait_(age, allowInterruption:false);
 				interruptable = true;
 			}
 			// An EndJoystickControl received during the shot is acted on only after the pause.

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Rand = UnityEngine.Random;
 using Input = UnityEngine.Input;
 using KeyCode = UnityEngine.KeyCode;
-using Callbacks = Constants.Callbacks;
 
 namespace Game {
 

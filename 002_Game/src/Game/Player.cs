@@ -1277,13 +1277,6 @@ namespace Game
 
         float lastShootCheck;
 
-        public enum Action
-        {
-            None,
-            Strafe,
-            Pass,
-            Dribble,
-        }
         public bool inWall = false;
         public int spot;
         public static Player currentActionSolverOwner = null;

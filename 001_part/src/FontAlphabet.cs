@@ -1,0 +1,4 @@
+public enum FontAlphabet
+{
+    Latin, Cyrillic, Japanese, Korean, Chinese,
+}

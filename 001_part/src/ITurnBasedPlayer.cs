@@ -1,0 +1,4 @@
+public interface ITurnBasedPlayer<T>
+{
+    T CurrentInput { get; }
+}

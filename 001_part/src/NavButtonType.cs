@@ -1,0 +1,4 @@
+public enum NavButtonType
+{
+    Back, Select, Primary, Secondary,
+}

@@ -1,0 +1,5 @@
+public static class NetManager {
+	public static bool playAgainstFriend;
+	public static string myOnlineID;
+	public static string opponentOnlineID;
+}

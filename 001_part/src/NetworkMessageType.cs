@@ -1,0 +1,3 @@
+public enum NetworkMessageType {
+	PrematchInfo, SynchronizedInput,
+}

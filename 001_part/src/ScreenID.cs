@@ -1,0 +1,4 @@
+public enum ScreenID
+{
+    None, Title, MainMenu, TeamSelect, Squad, Options, Leaderboard, OnlineLobby,
+}

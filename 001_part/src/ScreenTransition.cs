@@ -1,0 +1,4 @@
+public enum ScreenTransition
+{
+    None, Forward, Back,
+}

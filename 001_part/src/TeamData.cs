@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TeamData {
+	public Color color;
+	public Texture2D flag;
+	public string countryCode;
+}

@@ -1,0 +1,10 @@
+namespace Game
+{
+	/// <summary>
+	/// The clock's engine-side settings.
+	/// </summary>
+	public class ClockPlatform
+	{
+		public bool pausedOnStart;
+	}
+}

@@ -1,0 +1,8 @@
+namespace Game
+{
+	public class Tactic
+	{
+		public TacticID ID;
+		public string name;
+	}
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Game;
+
+/// <summary>
+/// The match scene's root: on Start it builds the match from Configuration and DataManager on the
+/// scene's player and ball objects, then runs one match step each fixed update.
+/// </summary>
+public class Global : ProcBehaviour
+{
+	public static Global _;
+
+	public UPlayer[] homePlayers;
+	public UPlayer[] awayPlayers;
+
+	public bool GUIMode { get; set; }
+
+	void Awake()
+	{
+		_ = this;
+	}
+
+	void Start()
+	{
+		Platform.gameTime = 0;
+		Frame.frameCount = 0;
+		Master._ = new Master();
+		Ball._ = new Ball(UBall._);
+		Referee._ = new Referee();
+		Captain.home = new Captain(Captain.Side.Home, Configuration.homeHuman, true);
+		Captain.away = new Captain(Captain.Side.Away, Configuration.awayHuman, false);
+		Captain.home.other = Captain.away;
+		Captain.away.other = Captain.home;
+		AddPlayers(Captain.home, homePlayers, 0);
+		AddPlayers(Captain.away, awayPlayers, 100);
+		new Clock(new ClockPlatform());
+		EventsManager.Initialise();
+		if (GameHUD._ != null)
+			GameHUD._.FirstUpdate();
+	}
+
+	static void AddPlayers(Captain captain, UPlayer[] platforms, int dataIndex)
+	{
+		for (int spot = 0; spot < platforms.Length; spot++)
+		{
+			platforms[spot].spot = spot;
+			captain.team.Add(new Player(platforms[spot], captain, PlayerData.GetDefaultRandomData(dataIndex + spot)));
+		}
+	}
+
+	void FixedUpdate()
+	{
+		if (!Pause.pause)
+		{
+			Frame.frameCount++;
+			Platform.gameTime += Platform.fixedDeltaTime;
+			EventsManager.StepUpdate();
+			Captain.home.StepUpdate();
+			Captain.away.StepUpdate();
+		}
+		foreach (Captain captain in new[] { Captain.home, Captain.away })
+			foreach (Player player in captain.team)
+				player.StepUpdate();
+		if (!Pause.pause)
+		{
+			Ball._.StepUpdate();
+			Referee._.StepUpdate();
+			Clock._.Update();
+		}
+		if (GameHUD._ != null)
+			GameHUD._.StepUpdate();
+	}
+}

@@ -1,0 +1,6 @@
+public enum TacticID
+{
+	Balanced,
+	Attacking,
+	Defensive,
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using Game;
+
+/// <summary>
+/// The match scene: the objects a Unity scene would hold, and the frames that play it.
+/// </summary>
+public static class MatchScene
+{
+	public static void Build()
+	{
+		new GameObject("Ball").AddComponent<UBall>();
+		var hud = new GameObject("GameHUD");
+		hud.SetActive(false);
+		var gameHUD = hud.AddComponent<GameHUD>();
+		foreach (FieldInfo f in typeof(GameHUD).GetFields())
+		{
+			if (f.FieldType == typeof(HUDElement) || f.FieldType == typeof(GameObject))
+			{
+				var child = new GameObject(f.Name);
+				child.transform.SetParent(hud.transform, false);
+				f.SetValue(gameHUD, f.FieldType == typeof(GameObject) ? (object)child : child.AddComponent<HUDElement>());
+			}
+		}
+		gameHUD.HUDGroup = hud.AddComponent<CanvasGroup>();
+		hud.SetActive(true);
+		new GameObject("EndTimeScreen").AddComponent<EndTimeScreen>();
+		new GameObject("FastHud").AddComponent<FastHud>();
+		new GameObject("RecordIcon").AddComponent<RecordIcon>();
+		for (int i = 0; i < 4; i++)
+		{
+			var flag = new GameObject("CornerFlag" + i);
+			flag.transform.position = new Vector3((i % 2 == 0 ? -1 : 1) * Tunables.pitchWidth, 0, (i < 2 ? -1 : 1) * Tunables.pitchLength);
+			flag.AddComponent<Rigidbody>();
+			flag.AddComponent<Flag>();
+		}
+		var global = new GameObject("Global");
+		global.SetActive(false);
+		var g = global.AddComponent<Global>();
+		g.homePlayers = Team("Home");
+		g.awayPlayers = Team("Away");
+		global.SetActive(true);
+	}
+
+	static UPlayer[] Team(string side)
+	{
+		var team = new UPlayer[Tunables.MaxTeamSize];
+		for (int i = 0; i < team.Length; i++)
+		{
+			var go = new GameObject(side + " " + i);
+			go.tag = "Player";
+			team[i] = go.AddComponent<UPlayer>();
+		}
+		return team;
+	}
+
+	/// <summary>
+	/// Runs frames until the referee ends the match, printing the HUD once per minute of the clock.
+	/// </summary>
+	public static int Run()
+	{
+		int lastMinute = -1;
+		while (Referee._ == null || !Referee._.matchOver)
+		{
+			EngineLoop.Frame();
+			int minute = Clock._ == null ? -1 : Clock._.timeSecs / 60;
+			if (minute != lastMinute)
+			{
+				lastMinute = minute;
+				Console.WriteLine(Report());
+			}
+		}
+		Console.WriteLine("Full time: " + Report());
+		return 0;
+	}
+
+	static string Report()
+	{
+		var hud = GameHUD._;
+		return string.Format("{0}{1} {2} {3} - {4} {5}", Text(hud.clockMinutes), Text(hud.clockSeconds),
+			Text(hud.homeCode), Text(hud.homeScore), Text(hud.awayScore), Text(hud.awayCode));
+	}
+
+	static string Text(HUDElement e)
+	{
+		return e.text;
+	}
+}

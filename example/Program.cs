@@ -1,0 +1,36 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// The start: does the engine's part. It builds the objects a scene would hold and runs frames.
+/// </summary>
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string mode = args.Length > 0 ? args[0] : "frames";
+		switch (mode)
+		{
+		case "match":
+			MatchScene.Build();
+			return MatchScene.Run();
+		case "frames":
+			return RunFrames(args.Length > 1 ? int.Parse(args[1]) : 120);
+		default:
+			Console.Error.WriteLine("usage: example [frames N | match]");
+			return 2;
+		}
+	}
+
+	/// <summary>
+	/// The scene every other scene sits beside: the online session's state machine.
+	/// </summary>
+	static int RunFrames(int frames)
+	{
+		new GameObject("Matchmaking").AddComponent<Matchmaking>();
+		for (int i = 0; i < frames; i++)
+			EngineLoop.Frame();
+		Console.WriteLine("ran " + frames + " frames; matchmaking " + Matchmaking.status);
+		return 0;
+	}
+}

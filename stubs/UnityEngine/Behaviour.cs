@@ -1,0 +1,23 @@
+// Stand-in for the Unity engine: Behaviour, a component that can be enabled and disabled.
+namespace UnityEngine
+{
+    public class Behaviour : Component
+    {
+        bool m_enabled = true;
+
+        public bool enabled
+        {
+            get { return m_enabled; }
+            set
+            {
+                if (m_enabled == value) return;
+                m_enabled = value;
+                EnabledChanged();
+            }
+        }
+
+        public bool isActiveAndEnabled { get { return m_enabled && gameObject != null && gameObject.activeInHierarchy; } }
+
+        internal virtual void EnabledChanged() { }
+    }
+}

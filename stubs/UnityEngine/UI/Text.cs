@@ -1,0 +1,10 @@
+// Stand-in for the Unity engine: Text, a UI label.
+namespace UnityEngine.UI
+{
+    public class Text : Graphic
+    {
+        public virtual string text { get; set; } = "";
+        public Font font { get; set; }
+        public int fontSize { get; set; } = 14;
+    }
+}

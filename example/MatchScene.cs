@@ -8,9 +8,30 @@ using Game;
 /// </summary>
 public static class MatchScene
 {
-	public static void Build()
+	public static Global Build(bool withHud = true)
 	{
+		EngineLoop.Reset();
 		new GameObject("Ball").AddComponent<UBall>();
+		if (withHud)
+			BuildHud();
+		for (int i = 0; i < 4; i++)
+		{
+			var flag = new GameObject("CornerFlag" + i);
+			flag.transform.position = new Vector3((i % 2 == 0 ? -1 : 1) * Tunables.pitchWidth, 0, (i < 2 ? -1 : 1) * Tunables.pitchLength);
+			flag.AddComponent<Rigidbody>();
+			flag.AddComponent<Flag>();
+		}
+		var global = new GameObject("Global");
+		global.SetActive(false);
+		var g = global.AddComponent<Global>();
+		g.homePlayers = Team("Home");
+		g.awayPlayers = Team("Away");
+		global.SetActive(true);
+		return g;
+	}
+
+	static void BuildHud()
+	{
 		var hud = new GameObject("GameHUD");
 		hud.SetActive(false);
 		var gameHUD = hud.AddComponent<GameHUD>();
@@ -28,19 +49,6 @@ public static class MatchScene
 		new GameObject("EndTimeScreen").AddComponent<EndTimeScreen>();
 		new GameObject("FastHud").AddComponent<FastHud>();
 		new GameObject("RecordIcon").AddComponent<RecordIcon>();
-		for (int i = 0; i < 4; i++)
-		{
-			var flag = new GameObject("CornerFlag" + i);
-			flag.transform.position = new Vector3((i % 2 == 0 ? -1 : 1) * Tunables.pitchWidth, 0, (i < 2 ? -1 : 1) * Tunables.pitchLength);
-			flag.AddComponent<Rigidbody>();
-			flag.AddComponent<Flag>();
-		}
-		var global = new GameObject("Global");
-		global.SetActive(false);
-		var g = global.AddComponent<Global>();
-		g.homePlayers = Team("Home");
-		g.awayPlayers = Team("Away");
-		global.SetActive(true);
 	}
 
 	static UPlayer[] Team(string side)

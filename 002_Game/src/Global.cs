@@ -25,6 +25,8 @@ public class Global : ProcBehaviour
 	{
 		Platform.gameTime = 0;
 		Frame.frameCount = 0;
+		Pause.SetImmediate(false);
+		Pause.SetRunningImmediate(false);
 		Master._ = new Master();
 		Ball._ = new Ball(UBall._);
 		Referee._ = new Referee();

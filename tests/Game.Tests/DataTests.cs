@@ -97,7 +97,7 @@ public class DataTests
 	public void GameFontsLookUpFontsAndSizesByTheLanguagesAlphabet()
 	{
 		var fonts = new GameFonts();
-		Font latin = new Font("latin"), cjk = new Font("cjk"), dyn = new Font("dyn") { dynamic = false };
+		Font latin = new Font(), cjk = new Font(), dyn = new Font();
 		fonts.SetFont(FontAlphabet.Latin, latin);
 		fonts.SetFont(FontAlphabet.Chinese, cjk);
 		fonts.SetFont(FontAlphabet.Japanese, cjk);

@@ -14,6 +14,8 @@ public static class MatchScene
 		new GameObject("Ball").AddComponent<UBall>();
 		if (withHud)
 			BuildHud();
+		new GameObject("FastHud").AddComponent<FastHud>();
+		new GameObject("RecordIcon").AddComponent<RecordIcon>();
 		for (int i = 0; i < 4; i++)
 		{
 			var flag = new GameObject("CornerFlag" + i);
@@ -47,8 +49,7 @@ public static class MatchScene
 		gameHUD.HUDGroup = hud.AddComponent<CanvasGroup>();
 		hud.SetActive(true);
 		new GameObject("EndTimeScreen").AddComponent<EndTimeScreen>();
-		new GameObject("FastHud").AddComponent<FastHud>();
-		new GameObject("RecordIcon").AddComponent<RecordIcon>();
+		new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
 	}
 
 	static UPlayer[] Team(string side)
@@ -69,9 +70,16 @@ public static class MatchScene
 	public static int Run()
 	{
 		int lastMinute = -1;
+		string said = null;
 		while (Referee._ == null || !Referee._.matchOver)
 		{
 			EngineLoop.Frame();
+			if (GameHUD._.commentary.text != said)
+			{
+				said = GameHUD._.commentary.text;
+				if (!string.IsNullOrWhiteSpace(said))
+					Console.WriteLine(Report());
+			}
 			int minute = Clock._ == null ? -1 : Clock._.timeSecs / 60;
 			if (minute != lastMinute)
 			{
@@ -80,14 +88,18 @@ public static class MatchScene
 			}
 		}
 		Console.WriteLine("Full time: " + Report());
+		if (Referee._.penaltyShootout)
+			Console.WriteLine("Penalties: " + Text(GameHUD._.homeShootoutProgress) + " - " + Text(GameHUD._.awayShootoutProgress));
 		return 0;
 	}
 
 	static string Report()
 	{
 		var hud = GameHUD._;
-		return string.Format("{0}{1} {2} {3} - {4} {5}", Text(hud.clockMinutes), Text(hud.clockSeconds),
-			Text(hud.homeCode), Text(hud.homeScore), Text(hud.awayScore), Text(hud.awayCode));
+		string clock = hud.injuryTime.gameObject.activeSelf ? Text(hud.injuryTime) : Text(hud.clockMinutes) + Text(hud.clockSeconds);
+		string ball = hud.commentary.gameObject.activeSelf ? Text(hud.commentary) : Text(hud.possessor);
+		return string.Format("{0,-11} {1} {2} {3} - {4} {5} {6}  [{7} | {8}]  {9}", clock, Text(hud.homeName), Text(hud.homeCode),
+			Text(hud.homeScore), Text(hud.awayScore), Text(hud.awayCode), Text(hud.awayName), Text(hud.homeTactic), Text(hud.awayTactic), ball);
 	}
 
 	static string Text(HUDElement e)

@@ -12,12 +12,20 @@ public static class Program
 		switch (mode)
 		{
 		case "match":
+			int half;
+			if (args.Length > 1 && int.TryParse(args[1], out half))
+				Configuration.halfLength = half;
+			Configuration.penaltyShootout = Array.IndexOf(args, "shootout") > 0;
 			MatchScene.Build();
 			return MatchScene.Run();
+		case "steamid":
+			return SteamIDScene.Run();
+		case "netplay":
+			return Netplay.Run(args);
 		case "frames":
 			return RunFrames(args.Length > 1 ? int.Parse(args[1]) : 120);
 		default:
-			Console.Error.WriteLine("usage: example [frames N | match]");
+			Console.Error.WriteLine("usage: example [frames N | match [halfSeconds] [shootout] | steamid]");
 			return 2;
 		}
 	}

@@ -5,5 +5,21 @@ using UnityEngine;
 /// </summary>
 public class Factotum : MonoBehaviour
 {
-    public static Factotum instance;
+    static Factotum _instance;
+
+    /// <summary>
+    /// Made on first use, on an object of its own that is kept across scenes.
+    /// </summary>
+    public static Factotum instance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                _instance = new GameObject("Factotum").AddComponent<Factotum>();
+                DontDestroyOnLoad(_instance.gameObject);
+            }
+            return _instance;
+        }
+    }
 }

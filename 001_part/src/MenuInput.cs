@@ -1,12 +1,26 @@
 using System;
+using UnityEngine;
 
 /// <summary>
-/// One controller's menu input.
+/// One controller's menu input, read from the engine's Input buttons named as UInput says.
 /// </summary>
 public class MenuInput
 {
-    public bool CheckPressed(InputActions action) { throw new NotImplementedException("#6"); }
-    public bool CheckSubmit() { throw new NotImplementedException("#6"); }
-    public bool CheckCancel() { throw new NotImplementedException("#6"); }
+    public readonly InputSource source;
+
+    public MenuInput(InputSource source)
+    {
+        this.source = source;
+    }
+
+    string ButtonName(InputActions action)
+    {
+        return "P" + ((int)source + 1) + "_" + action;
+    }
+
+    /// <summary> True only in the frame in which the action's button went down. </summary>
+    public bool CheckPressed(InputActions action) { return Input.GetButtonDown(ButtonName(action)); }
+    public bool CheckSubmit() { return CheckPressed(InputActions.Submit); }
+    public bool CheckCancel() { return CheckPressed(InputActions.Cancel); }
     public bool CheckDebugSequence() { throw new NotImplementedException("#6"); }
 }

@@ -10,4 +10,9 @@ public class NavBar : MonoBehaviour
 
     public NavButton backButton;
     public UnityAction<InputSource> goBackDelegate;
+
+    void Awake()
+    {
+        _ = this;
+    }
 }

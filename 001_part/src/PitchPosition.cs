@@ -1,10 +1,16 @@
-using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
-/// A player's marker on the formation pitch.
+/// A player's marker on the formation pitch, showing the kit number of the player placed there.
 /// </summary>
 public class PitchPosition : MonoBehaviour
 {
-    public void SetNumber(int kitNumber) { throw new NotImplementedException("#10"); }
+    public Text numberLabel;
+
+    public void SetNumber(int kitNumber)
+    {
+        if (numberLabel != null)
+            numberLabel.text = kitNumber.ToString();
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Steamworks;
 
 /// <summary>
@@ -6,7 +7,22 @@ using Steamworks;
 /// </summary>
 public class RankModel
 {
-    public RankModel(LeaderboardEntry_t entry) { throw new NotImplementedException("#9"); }
+    /// <summary>
+    /// Models whose avatar is loading; one AvatarImageLoaded_t callback serves them all.
+    /// </summary>
+    static readonly List<RankModel> waiting = new List<RankModel>();
+    static Callback<AvatarImageLoaded_t> avatarImageLoaded;
+
+    readonly CSteamID steamID;
+
+    public RankModel(LeaderboardEntry_t entry)
+    {
+        steamID = entry.m_steamIDUser;
+        Rank = entry.m_nGlobalRank;
+        OnlineId = SteamFriends.GetFriendPersonaName(steamID);
+        Score = entry.m_nScore;
+        missingAvatar = true;
+    }
 
     public int Rank { get; private set; }
     public string OnlineId { get; private set; }
@@ -17,5 +33,38 @@ public class RankModel
     /// </summary>
     public Action<int> AvatarUrlUpdated { get; set; }
 
-    public void RequestAvatar() { throw new NotImplementedException("#9"); }
+    /// <summary>
+    /// -1 means the image is loading and AvatarImageLoaded_t follows; 0 means the user has none.
+    /// </summary>
+    public void RequestAvatar()
+    {
+        int handle = SteamFriends.GetLargeFriendAvatar(steamID);
+        if (handle == -1)
+        {
+            if (avatarImageLoaded == null)
+                avatarImageLoaded = Callback<AvatarImageLoaded_t>.Create(OnAvatarImageLoaded);
+            if (!waiting.Contains(this))
+                waiting.Add(this);
+        }
+        else if (handle > 0)
+        {
+            AvatarLoaded(handle);
+        }
+    }
+
+    static void OnAvatarImageLoaded(AvatarImageLoaded_t result)
+    {
+        foreach (RankModel model in waiting.FindAll(m => m.steamID == result.m_steamID))
+        {
+            waiting.Remove(model);
+            model.AvatarLoaded(result.m_iImage);
+        }
+    }
+
+    void AvatarLoaded(int handle)
+    {
+        missingAvatar = false;
+        if (AvatarUrlUpdated != null)
+            AvatarUrlUpdated(handle);
+    }
 }

@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -6,7 +6,40 @@ using UnityEngine;
 /// </summary>
 public class ScrollingList<TItem, TData> : MonoBehaviour where TItem : ScrollingListItem<TData>
 {
-    public void Init(TData[] data, int selected) { throw new NotImplementedException("#9"); }
+    /// <summary>
+    /// The row view copied for each entry; it carries a TItem.
+    /// </summary>
+    public GameObject itemPrefab;
 
-    public virtual void Clear(bool immediate = false) { throw new NotImplementedException("#9"); }
+    protected List<TItem> items = new List<TItem>();
+
+    public void Init(TData[] data, int selected)
+    {
+        for (int i = 0; i < data.Length; ++i)
+        {
+            GameObject view = Instantiate(itemPrefab);
+            view.transform.SetParent(transform, false);
+            view.SetActive(true);
+            TItem item = view.GetComponent<TItem>();
+            item.selected = i == selected;
+            item.Set(data[i]);
+            if (item.selected)
+                item.OnSelected();
+            items.Add(item);
+        }
+    }
+
+    public virtual void Clear(bool immediate = false)
+    {
+        foreach (TItem item in items)
+        {
+            if (item == null)
+                continue;
+            if (immediate)
+                DestroyImmediate(item.gameObject);
+            else
+                Destroy(item.gameObject);
+        }
+        items.Clear();
+    }
 }

@@ -1,11 +1,11 @@
 using UnityEngine;
 
 /// <summary>
-/// One row of a ScrollingList. The list calls OnSelected and OnDeselected when selection moves.
+/// One row of a ScrollingList. The list sets selected and calls OnSelected on the row it selects.
 /// </summary>
 public abstract class ScrollingListItem<TData> : MonoBehaviour
 {
-    public bool selected { get; protected set; }
+    public bool selected { get; internal set; }
 
     public virtual void OnSelected() { }
 

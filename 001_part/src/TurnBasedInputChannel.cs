@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 /// <summary>
 /// Lockstep frame buffer of one player's inputs.
@@ -9,5 +10,10 @@ public class TurnBasedInputChannel : ITurnBasedPlayer<InputState>
 
     public InputState CurrentInput { get { throw new NotImplementedException("#8"); } }
 
-    public void RegisterInput(InputState state) { throw new NotImplementedException("#8"); }
+    /// <summary>
+    /// Every input registered so far, one a frame from frame 0.
+    /// </summary>
+    public readonly List<InputState> inputs = new List<InputState>();
+
+    public void RegisterInput(InputState state) { inputs.Add(state); }
 }

@@ -44,7 +44,7 @@ public class Flag : MonoBehaviour {
 		{
 			windTorque *= 0.99f;
 			if ( Rand.value < 0.01f )
-				windTorque += new Vector3( Rand.Range( -1, 1 ), Rand.Range( -1, 1 ), Rand.Range( -1, 1 ) ) * 5f;
+				windTorque += new Vector3( Rand.Range( -1, 1f ), Rand.Range( -1, 1f ), Rand.Range( -1, 1f ) ) * 5f;
 			rb.AddTorque( windTorque );
 		}
 	}

@@ -371,9 +371,9 @@ public class GameHUD : MonoBehaviour
 
 		if ((Configuration.matchmaking) && (matchmakingStatusKey != MatchmakingMessages.primaryInfo.key))
 		{
-			matchmakingStatusKey = MatchmakingMessages.shortInfo.key;
+			matchmakingStatusKey = MatchmakingMessages.primaryInfo.key;
 			matchMakingStatus.text = LocalizationManager._ == null ? matchmakingStatusKey: LocalizationManager._.GetLocalizedText(matchmakingStatusKey);
-			matchMakingStatus.color = MatchmakingMessages.shortInfo.color;
+			matchMakingStatus.color = MatchmakingMessages.primaryInfo.color;
 		}
 		// A received invitation quits through the end screen and skips every HUD update this step.
 		if ((Matching.receivedInvitation))

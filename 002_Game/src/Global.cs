@@ -30,12 +30,18 @@ public class Global : ProcBehaviour
 		Master._ = new Master();
 		Ball._ = new Ball(UBall._);
 		Referee._ = new Referee();
+		AudioManager._ = new AudioManager();
 		Captain.home = new Captain(Captain.Side.Home, Configuration.homeHuman, true);
 		Captain.away = new Captain(Captain.Side.Away, Configuration.awayHuman, false);
 		Captain.home.other = Captain.away;
 		Captain.away.other = Captain.home;
 		AddPlayers(Captain.home, homePlayers, 0);
 		AddPlayers(Captain.away, awayPlayers, 100);
+		UGameRecorder._.Reset();
+		UGameRecorder._.AddToTargets(Ball._);
+		foreach (Captain captain in new[] { Captain.home, Captain.away })
+			foreach (Player player in captain.team)
+				UGameRecorder._.AddToTargets(player);
 		new Clock(new ClockPlatform());
 		EventsManager.Initialise();
 		if (GameHUD._ != null)
@@ -53,7 +59,9 @@ public class Global : ProcBehaviour
 
 	void FixedUpdate()
 	{
-		if (!Pause.pause)
+		// While a replay plays the records back the match stands still and the players only animate.
+		bool replaying = UGameRecorder._.replaying;
+		if (!Pause.pause && !replaying)
 		{
 			Frame.frameCount++;
 			Platform.gameTime += Platform.fixedDeltaTime;
@@ -63,13 +71,18 @@ public class Global : ProcBehaviour
 		}
 		foreach (Captain captain in new[] { Captain.home, Captain.away })
 			foreach (Player player in captain.team)
-				player.StepUpdate();
-		if (!Pause.pause)
+				if (replaying)
+					player.AnimUpdate();
+				else
+					player.StepUpdate();
+		if (!Pause.pause && !replaying)
 		{
 			Ball._.StepUpdate();
 			Referee._.StepUpdate();
 			Clock._.Update();
 		}
+		if (!Pause.pause)
+			UGameRecorder._.StepUpdate();
 		if (GameHUD._ != null)
 			GameHUD._.StepUpdate();
 	}

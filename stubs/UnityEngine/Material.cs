@@ -3,6 +3,8 @@ namespace UnityEngine
 {
     public class Material : Object
     {
+        public Material(Shader shader) { name = shader.name; }
+
         public Material(Material source)
         {
             name = source.name;

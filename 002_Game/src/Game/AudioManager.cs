@@ -1,13 +1,25 @@
-using System;
-
 namespace Game
 {
+	/// <summary>
+	/// The match sounds. A console run plays none: it counts them and keeps the last kick's volume.
+	/// </summary>
 	public class AudioManager
 	{
 		public static AudioManager _;
 		public static AudioManager instance { get { return _; } }
 
-		public void KickBallShoot(float volume) { throw new NotImplementedException("#4"); }
-		public void BallTap() { throw new NotImplementedException("#4"); }
+		public int kicks, taps;
+		public float lastKickVolume;
+
+		public void KickBallShoot(float volume)
+		{
+			kicks++;
+			lastKickVolume = volume;
+		}
+
+		public void BallTap()
+		{
+			taps++;
+		}
 	}
 }

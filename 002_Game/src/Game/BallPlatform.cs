@@ -8,7 +8,7 @@ namespace Game
 	/// </summary>
 	public abstract class BallPlatform : MonoBehaviour
 	{
-		public virtual void ShootFeedback(Vector3 d) { throw new NotImplementedException("#3"); }
-		public virtual void TapFeedback() { throw new NotImplementedException("#3"); }
+		public abstract void ShootFeedback(Vector3 d);
+		public abstract void TapFeedback();
 	}
 }

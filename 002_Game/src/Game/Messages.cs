@@ -65,5 +65,39 @@ namespace Game
 			/// <summary> True for the kick-off layout. </summary>
 			public bool kickoffPos;
 		}
+		/// <summary> To the kick-off taker: _TakeKickOffOnGo_(receiver). </summary>
+		public class GameFlow_KickOffTaker : ProcMessage
+		{
+			public Player receiver;
+		}
+		/// <summary> To the kick-off receiver: _WaitToReceiveKickOff_(kicker). </summary>
+		public class GameFlow_KickOffReceiver : ProcMessage
+		{
+			public Player kicker;
+		}
+		/// <summary> To the thrower: _TakeThrowIn_(). </summary>
+		public class GameFlow_TakeThrowIn : ProcMessage { }
+		/// <summary> To the corner taker: _TakeCorner_(). </summary>
+		public class GameFlow_TakeCorner : ProcMessage { }
+		/// <summary> To the free-kick or penalty taker: _TakeSetPlayKick_(kickType, kickPos). </summary>
+		public class GameFlow_TakeSetPlayKick : ProcMessage
+		{
+			public Bridge.SetPlayKicks kickType;
+			public Vector3 kickPos;
+		}
+		/// <summary> To the defender leading a free-kick wall: _LeadWall_(kickPos, wallMembers). </summary>
+		public class GameFlow_LeadWall : ProcMessage
+		{
+			public Vector3 kickPos;
+			public System.Collections.Generic.List<Player> wallMembers;
+		}
+		/// <summary> To the other wall members: _JoinWall_(wallLeader, offset). </summary>
+		public class GameFlow_JoinWall : ProcMessage
+		{
+			public Player wallLeader;
+			public Vector3 offset;
+		}
+		/// <summary> To the team credited with an own goal: _OwnGoalCelebration_(). </summary>
+		public class Player_OwnGoalCelebrate : ProcMessage { }
 	}
 }

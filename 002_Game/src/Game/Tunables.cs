@@ -109,6 +109,24 @@ namespace Game
 			{
 				return isHuman ? humanShootSpeed : cpuShootSpeed;
 			}
+
+			public float radius = 0.11f;
+			public float gravity = 9.81f;
+			/// <summary> Air drag per metre: the deceleration is drag * speed². </summary>
+			public float drag = 0.013f;
+			public float restitution = 0.6f;
+			/// <summary> A slower bounce ends in rolling. </summary>
+			public float minBounceSpeed = 0.5f;
+			/// <summary> The share of the horizontal speed and swerve kept at a bounce. </summary>
+			public float bounceFriction = 0.85f;
+			public float rollingDeceleration = 1.5f;
+			/// <summary> Swerve to sideways/vertical acceleration (m/s² per unit). </summary>
+			public float swerveScale = 0.05f;
+			/// <summary> The shares of swerve and spin lost per second. </summary>
+			public float swerveDecay = 1f;
+			public float spinDecay = 0.5f;
+			/// <summary> How far ahead the predictions step the ball, in seconds. </summary>
+			public float predictionTime = 10f;
 		}
 
 		public PlayerTunables player = new PlayerTunables();

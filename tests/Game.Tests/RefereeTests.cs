@@ -60,8 +60,7 @@ public class RefereeTests
 
 		EngineLoop.Frame();
 		Kick(Outfield(Captain.away), new Vector3(-15, 0, z * (L - 0.3f)), new Vector3(0, 0, z * 8));
-		// setPlayBallPosition mirrors the corner, as the taker's run reads it.
-		Until(() => Referee._.setPlayBallPosition == new Vector3(W, 0, -z * L), 3);
+		Until(() => Referee._.setPlayBallPosition == new Vector3(-W, 0, z * L), 3);
 		Assert.Equal(new Vector3(-W, 0, z * L), Ball._.pos.ZeroY());
 		Until(() => Referee._.lastTouch.captain == Captain.home && Referee._.lastTouch.spot != 0, 20);
 	}

@@ -188,8 +188,8 @@ namespace Game
             OnInterruptableQuery(() => false);
             yield return initialised;
             var ballPos = Referee._.setPlayBallPosition;
-            float x = ballPos.x < 0 ? Tunables.pitchWidth + 3f : -Tunables.pitchWidth - 3f;
-            float z = ballPos.z < 0 ? Tunables.pitchLength + 3f : -Tunables.pitchLength - 3f;
+            float x = ballPos.x > 0 ? Tunables.pitchWidth + 3f : -Tunables.pitchWidth - 3f;
+            float z = ballPos.z > 0 ? Tunables.pitchLength + 3f : -Tunables.pitchLength - 3f;
             var takeFrom = new Vector3(x, 0, z);
             yield return _URunToPosition_(takeFrom);
             FaceBall();

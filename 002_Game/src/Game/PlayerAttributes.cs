@@ -12,7 +12,7 @@ namespace Game
 		public float keeperStrafeSolutionSpeedFactor = 0.6f;
 		public float passingDirectionalError = 8f;
 		public float passingStrengthError = 8f;
-		public float passingTime = 1f;
+		public float passingTime = 0.4f;
 		public float shootingDirectionalErrorXZ = 6f;
 		public float shootingDirectionalErrorY = 4f;
 	}

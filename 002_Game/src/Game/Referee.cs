@@ -233,8 +233,7 @@ namespace Game
 		IEnumerable _Corner_(Captain team, Vector3 corner)
 		{
 			yield return _Stoppage_("Corner " + team.side);
-			// _TakeCorner_Prep_ sends the taker behind the corner opposite setPlayBallPosition's signs.
-			setPlayBallPosition = -corner;
+			setPlayBallPosition = corner;
 			PlaceBall(corner);
 			Player taker = Nearest(Outfield(team), corner);
 			parked.Clear();

@@ -7,7 +7,12 @@ namespace Steamworks
     {
         const uint DefaultAppId = 480;
 
-        public static uint GetServerRealTime() => (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        /// <summary>This machine's UTC clock, or the Unix seconds that STEAM_SERVER_TIME names.</summary>
+        public static uint GetServerRealTime()
+        {
+            uint t;
+            return uint.TryParse(Environment.GetEnvironmentVariable("STEAM_SERVER_TIME"), out t) ? t : (uint)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
 
         public static AppId_t GetAppID()
         {

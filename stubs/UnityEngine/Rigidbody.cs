@@ -8,8 +8,8 @@ namespace UnityEngine
         Vector3 torque;
 
         public Vector3 angularVelocity { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public float maxAngularVelocity { get; set; } = 7f;
+        const float angularDrag = 0.05f;
+        const float maxAngularVelocity = 7f;
 
         /// <summary>A continuous torque for this fixed step (unit inertia).</summary>
         public void AddTorque(Vector3 torque) { this.torque += torque; }

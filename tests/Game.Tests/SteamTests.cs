@@ -11,15 +11,24 @@ public class SteamTests
 	const string Alice = "76561190000000101", Bob = "76561190000000102";
 	const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static;
 
+	static void ServerTime(DateTime utc)
+	{
+		Environment.SetEnvironmentVariable("STEAM_SERVER_TIME", new DateTimeOffset(utc).ToUnixTimeSeconds().ToString());
+	}
+
 	static void User(string id, string name)
 	{
 		Environment.SetEnvironmentVariable("STEAM_USER_ID", id);
 		Environment.SetEnvironmentVariable("STEAM_USER_NAME", name);
 	}
 
-	/// <summary>Fresh Steam store and data folder, signed in as Alice; Steam, ratings and trophies started.</summary>
+	/// <summary>
+	/// Fresh Steam store and data folder, signed in as Alice on a Wednesday; Steam, ratings and
+	/// trophies started.
+	/// </summary>
 	static string Fresh()
 	{
+		ServerTime(new DateTime(2024, 5, 15, 10, 0, 0, DateTimeKind.Utc));
 		string dir = Path.Combine(Path.GetTempPath(), "steamtests-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("STEAM_DATA_PATH", Path.Combine(dir, "steam"));
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", Path.Combine(dir, "data"));
@@ -66,20 +75,18 @@ public class SteamTests
 	public void RatingsResetEachMondayButNeverOnSunday()
 	{
 		string file = Fresh();
-		// The stand-in's server clock is this machine's UTC clock: on a Sunday nothing resets.
-		bool sunday = DateTime.UtcNow.DayOfWeek == DayOfWeek.Sunday;
-		MethodInfo check = typeof(RankManager).GetMethod("CheckForReset", Private, new[] { typeof(DateTime), typeof(DateTime) });
-		var wednesday = new DateTime(2024, 5, 15, 10, 0, 0, DateTimeKind.Utc);
-		Assert.Equal(!sunday, check.Invoke(null, new object[] { new DateTime(2024, 5, 12, 23, 59, 59), wednesday }));
-		Assert.Equal(false, check.Invoke(null, new object[] { new DateTime(2024, 5, 13), wednesday }));
-
 		long Seconds(DateTime t) => (t.Ticks - RankManager.epoch) / TimeSpan.TicksPerSecond;
 		string magic = (string)typeof(RankManager).GetField("magic", Private).GetValue(null);
-		File.WriteAllText(file, $"{magic}\n{Alice}\n1500\n{Seconds(DateTime.UtcNow.AddDays(-8))}\n0\n{Bob}\n1400\n{Seconds(DateTime.UtcNow)}\n0\n");
+		// Alice last played on the Sunday before this week's Monday, Bob on the Monday.
+		File.WriteAllText(file, $"{magic}\n{Alice}\n1500\n{Seconds(new DateTime(2024, 5, 12, 23, 59, 59))}\n0\n{Bob}\n1400\n{Seconds(new DateTime(2024, 5, 13))}\n0\n");
 		Restart();
-		Assert.Equal(!sunday, RankManager.CheckRatingStatus());
-		Assert.Equal(sunday ? 1500 : RankManager.DefaultRanking, RankManager.OwnRanking);
+		Assert.True(RankManager.CheckRatingStatus());
+		Assert.Equal(RankManager.DefaultRanking, RankManager.OwnRanking);
 		User(Bob, "Bob");
+		Assert.False(RankManager.CheckRatingStatus());
+		Assert.Equal(1400, RankManager.OwnRanking);
+
+		ServerTime(new DateTime(2024, 5, 26, 12, 0, 0, DateTimeKind.Utc));
 		Assert.False(RankManager.CheckRatingStatus());
 		Assert.Equal(1400, RankManager.OwnRanking);
 	}
@@ -120,9 +127,6 @@ public class SteamTests
 		void Play(int own, int opponent)
 		{
 			RankManager.UpdateRanking(own, opponent);
-			// Sunday is the free day: UpdateRanking keeps the rating but uploads nothing, so upload it as it would.
-			if (DateTime.UtcNow.DayOfWeek == DayOfWeek.Sunday)
-				typeof(RankManager).GetMethod("RegisterScore", Private).Invoke(null, new object[] { RankManager.OwnRanking });
 			EngineLoop.Frame();
 		}
 		Play(3, 1);

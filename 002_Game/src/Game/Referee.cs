@@ -72,9 +72,17 @@ namespace Game
 			return lastTouch != null && lastTouch.captain == p.captain;
 		}
 
-		// A shot is judged where it crosses the line; nothing else reads these.
-		public void InformOfShot() { }
-		public void InformOfAftertouchEnd() { }
+		public void InformOfShot()
+		{
+			Commentary(lastTouch.data.fullName + " shoots");
+		}
+
+		/// <summary> The shot's flight is settled: it is judged by where its path leaves the pitch. </summary>
+		public void InformOfAftertouchEnd()
+		{
+			Vector3 c = Ball._.predictedExitBounds;
+			Commentary(Ball._.predictedExitBoundsTime > 0 && Mathf.Abs(c.z) >= Tunables.pitchLength && InGoal(c) ? "On target" : "Off target");
+		}
 
 		IEnumerable _Match_()
 		{
@@ -177,6 +185,10 @@ namespace Game
 			lastGoalSide = scoring.side;
 			celebrations = true;
 			Player scorer = lastTouch;
+			// A touch that was not deliberate by the conceding side (a deflection, a save) leaves the
+			// goal to the last deliberate touch.
+			if (scorer != null && scorer.captain != scoring && lastDeliberateTouch.player != scorer)
+				scorer = lastDeliberateTouch.player;
 			bool own = scorer != null && scorer.captain != scoring;
 			Commentary("GOAL! " + scoring.side + " " + scoreHome + "-" + scoreAway + (scorer == null ? "" : (own ? ": own goal by " : ": ") + scorer.data.fullName));
 			Master._.ClearAnyPossessorAndNotify();

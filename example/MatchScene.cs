@@ -16,6 +16,7 @@ public static class MatchScene
 			BuildHud();
 		new GameObject("FastHud").AddComponent<FastHud>();
 		new GameObject("RecordIcon").AddComponent<RecordIcon>();
+		new GameObject("DebugActionHandler").AddComponent<DebugActionHandler>();
 		for (int i = 0; i < 4; i++)
 		{
 			var flag = new GameObject("CornerFlag" + i);

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -16,7 +17,16 @@ public static class Program
 			if (args.Length > 1 && int.TryParse(args[1], out half))
 				Configuration.halfLength = half;
 			Configuration.penaltyShootout = Array.IndexOf(args, "shootout") > 0;
+			// A gamepad script (a file argument) plays the home team.
+			string pad = Array.Find(args, File.Exists);
+			Configuration.homeHuman = pad != null;
 			MatchScene.Build();
+			if (pad != null)
+			{
+				// The menus' controllers come into the match with the human: its screens wait for P1_Submit.
+				new GameObject("UInput").AddComponent<UInput>();
+				Input.LoadScript(pad);
+			}
 			return MatchScene.Run();
 		case "steamid":
 			return SteamIDScene.Run();
@@ -25,7 +35,7 @@ public static class Program
 		case "frames":
 			return RunFrames(args.Length > 1 ? int.Parse(args[1]) : 120);
 		default:
-			Console.Error.WriteLine("usage: example [frames N | match [halfSeconds] [shootout] | steamid]");
+			Console.Error.WriteLine("usage: example [frames N | match [halfSeconds] [shootout] [gamepadScript] | steamid]");
 			return 2;
 		}
 	}

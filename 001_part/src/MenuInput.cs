@@ -6,6 +6,11 @@ using UnityEngine;
 /// </summary>
 public class MenuInput
 {
+    /// <summary>
+    /// The debug language switch: these buttons held together, on a menu or a match controller.
+    /// </summary>
+    public static readonly InputActions[] debugSequence = { InputActions.Left, InputActions.Right, InputActions.Cancel };
+
     public readonly InputSource source;
 
     public MenuInput(InputSource source)
@@ -22,5 +27,5 @@ public class MenuInput
     public bool CheckPressed(InputActions action) { return Input.GetButtonDown(ButtonName(action)); }
     public bool CheckSubmit() { return CheckPressed(InputActions.Submit); }
     public bool CheckCancel() { return CheckPressed(InputActions.Cancel); }
-    public bool CheckDebugSequence() { throw new NotImplementedException("#6"); }
+    public bool CheckDebugSequence() { return Array.TrueForAll(debugSequence, a => Input.GetButton(ButtonName(a))); }
 }

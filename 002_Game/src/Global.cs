@@ -31,6 +31,7 @@ public class Global : ProcBehaviour
 		Ball._ = new Ball(UBall._);
 		Referee._ = new Referee();
 		AudioManager._ = new AudioManager();
+		Game.Input.controllers.Clear();
 		Captain.home = new Captain(Captain.Side.Home, Configuration.homeHuman, true);
 		Captain.away = new Captain(Captain.Side.Away, Configuration.awayHuman, false);
 		Captain.home.other = Captain.away;
@@ -59,6 +60,8 @@ public class Global : ProcBehaviour
 
 	void FixedUpdate()
 	{
+		foreach (Game.Input input in Game.Input.controllers)
+			input.StepUpdate();
 		// While a replay plays the records back the match stands still and the players only animate.
 		bool replaying = UGameRecorder._.replaying;
 		if (!Pause.pause && !replaying)

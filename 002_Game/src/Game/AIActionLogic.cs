@@ -62,7 +62,7 @@ namespace Game {
 			float threshold = 15;
 			float tolerance = 5;
 			passVector = Vector3.zero;
-			for ( Player po = Captain.home.GetNextPlayer( null ); po != null; po = Captain.home.GetNextPlayer( po ) ) {
+			for ( Player po = player.captain.GetNextPlayer( null ); po != null; po = player.captain.GetNextPlayer( po ) ) {
 				if ( po == player ) {
 					continue;
 				}

@@ -29,7 +29,7 @@ namespace Game
 		public Vector3 goalPosition;
 		public Vector3 tacticalPositionOffset { get; set; }
 		public Tactic tactic = new Tactic(TacticID.Balanced);
-		public Input input = new Input();
+		public Input input;
 
 		public AIDecision lastAIDecision;
 		public AIDecision finalAIDecision;
@@ -46,6 +46,7 @@ namespace Game
 		float chaseStart;
 		Player kicker;
 		float kickTime = -1f;
+		float tacticHold, tacticFeedback;
 
 		public Captain(Side side, bool isHuman, bool playUpwards)
 		{
@@ -54,6 +55,7 @@ namespace Game
 			this.playUpwards = playUpwards;
 			targetGoalPosition = new Vector3(0, 0, playUpwards ? Tunables.pitchLength : -Tunables.pitchLength);
 			goalPosition = -targetGoalPosition;
+			input = new Input(isHuman ? new LocalController(side == Side.Home ? InputSource.Player1 : InputSource.Player2) : null);
 			AddProc(_Base_());
 		}
 
@@ -70,6 +72,8 @@ namespace Game
 			yield return initialised;
 			while (Loop())
 			{
+				if (isHuman)
+					HumanControl();
 				ChooseChaser();
 				yield return null;
 			}
@@ -146,7 +150,50 @@ namespace Game
 			chasers.Remove(p);
 		}
 
-		public bool ARPAActive(Player p) { return arpaActive; }
+		/// <summary>
+		/// A human team's buttons: the tactic button held for a second moves to the next tactic, the
+		/// pause button pauses the match until its screen is left, the Secondary button turns the
+		/// request for a friendly on or off. The free stick goes to the team-mate with the ball, back to
+		/// the joystick player whose role has ended, and, while the stick is pushed, to a chaser
+		/// (StopARPA) unless a team-mate has the ball.
+		/// </summary>
+		void HumanControl()
+		{
+			if (!input.GetButton(InputActions.Tactics))
+				tacticHold = 0;
+			else if (tacticHold >= 0 && (tacticHold += Platform.fixedDeltaTime) >= 1f)
+			{
+				tactic = new Tactic((TacticID)(((int)tactic.ID + 1) % Enum.GetValues(typeof(TacticID)).Length));
+				tacticHold = -1f;	// until the button is let go
+			}
+			float f = Mathf.Max(tacticHold, 0);
+			if (f != tacticFeedback && GameHUD._ != null)
+				GameHUD._.TacticSelectionFeedback(tacticFeedback = f, side == Side.Home);
+			if (input.CheckPressed(InputActions.Secondary))
+				requestFriendlyStatus = !requestFriendlyStatus;
+			if (input.CheckPressed(InputActions.Pause) && GameHUD._ != null && !Global._.GUIMode)
+			{
+				Pause.SetImmediate(true);
+				GameHUD._.ShowPauseScreen(true, () => Pause.SetImmediate(false));
+			}
+
+			arpaActive = input.stick[0].dir.magnitude < 0.1f;
+			joyLocked = joyPlayer != null && joyPlayer.joyLock;
+			if (joyLocked)
+				return;
+			Player owner = Master._.currentPossessor;
+			if (joyPlayer == null && owner != null && owner.captain == this && !owner.isKeeper)
+				SetJoyPlayer(owner, false);
+			else if (joyPlayer != null && joyPlayer.atBase)
+				SendMessage(joyPlayer, new Messages.Player_GoToBaseJoystickControl());
+			if (!arpaActive)
+				foreach (Player c in chasers)
+					if (c == joyPlayer || owner == null || owner.captain != this)
+						SendMessage(c, new Messages.StopARPA());
+		}
+
+		/// <summary> ARPA runs p after the ball: the stick is left alone and p is a chaser. </summary>
+		public bool ARPAActive(Player p) { return arpaActive && chasers.Contains(p); }
 		public void SetJoyPlayer(Player p, bool b) { joyPlayer = p; }
 
 		/// <summary> Clears the joystick player if it is p. </summary>

@@ -621,7 +621,7 @@ namespace Game
 
 			Ball._.ballPlatform.ShootFeedback(d);
 			yield return ProcThread.initialised;
-			yield return _ShootU_(d, lob, freekick);
+			yield return LobKick(d, lob, freekick);
 			
 			joyBlock = true;
 			joyLock = false;

@@ -603,8 +603,155 @@ namespace Game
 			return (angle >= 0 ? 180f : -180f) - angle;
 		}
 
-		public IEnumerable _JoystickControl_(bool b) { throw new NotImplementedException("#6"); }
-		public IEnumerable _JoystickControlSetPlayTaker_(Bridge.SetPlayKicks kick) { throw new NotImplementedException("#6"); }
+		/// <summary>
+		/// The joystick player: it runs with the stick (after the ball by itself while ARPA is on), takes
+		/// the ball it touches (from an opponent, when nearer to it), dribbles it, shoots it along the
+		/// stick with the shoot button (LobKick, then aftertouch) and passes it with the pass button
+		/// to the team-mate PassKick finds, who then has the stick. locked: the stick stays here.
+		/// </summary>
+		public IEnumerable _JoystickControl_(bool locked)
+		{
+			On(typeof(Messages.KnockedYou), m => { KnockedResponse(((Messages.KnockedYou)m).knocker, true); return true; });
+			On(typeof(Messages.LosePossession), m => true);
+			On(typeof(Messages.StopChasingBall), m => true);
+			On(typeof(Messages.Player_GoToBaseJoystickControl), m => true);
+			// A better placed team-mate chases now: the captain gives it the stick.
+			On(typeof(Messages.IAmChasingBall), m => { captain.RemoveChaser(this); return true; });
+			OnExit(() =>
+			{
+				joyLock = joyBlock = false;
+				captain.RemoveChaser(this);
+				captain.ClearJoyPlayer(this, false);
+				Master._.ClearPossessor(this);
+				HideAimMarker();
+				return true;
+			});
+			if (captain.joyPlayer != this)
+			{
+				captain.ClearJoyPlayer(true);
+				captain.SetJoyPlayer(this, false);
+			}
+			joyLock = locked;
+			captain.AddChaser(this);
+			yield return ProcThread.initialised;
+			bool sticky = false;
+			while (Loop() && captain.joyPlayer == this)
+			{
+				Player owner = Master._.currentPossessor;
+				if (touchingBall && owner != this && (owner == null || owner.captain == captain && !owner.isKeeper || ballDistance < owner.ballDistance))
+				{
+					Master._.SetPossessor(this, true, true);
+					Referee._.SetLastTouch(this, false, true);
+				}
+				else if (CollisionResponseWithPossessor())
+				{
+					yield return _ChaseKnocker_(owner);
+					continue;
+				}
+				// A pass to this player keeps it the possessor while the ball comes.
+				AIDecision pass = captain.finalAIDecision;
+				bool coming = pass.aiPassReceiver == this && Platform.gameTime < pass.aiPassStart + pass.aiPassTime + 0.5f;
+				bool atFeet = Master._.currentPossessor == this && ballDistance <= Tunables._.dribbling.disengageDistance;
+				if (Master._.currentPossessor == this && !atFeet && !coming)
+					Master._.ClearPossessor(this);
+				Vector3 d;
+				if (atFeet && captain.input.CheckShoot(out d))
+				{
+					Master._.ClearPossessor(this);
+					HideAimMarker();
+					yield return LobKick(d.magnitude > 0.1f ? d : facing, false, false);
+					joyBlock = false;
+					continue;
+				}
+				if (atFeet && captain.input.CheckPass() && PassToStick())
+					continue;
+				if (atFeet)
+				{
+					ShowAimMarker();
+					InputMoveRun(pace * Tunables._.dribbling.speedFactor);
+					float boost = Mathf.Clamp01(captain.input.stick[0].dir.magnitude - vel.magnitude / pace) / 2f + 1f;
+					DribbleBallKick(ref sticky, 0, boost);
+				}
+				else if (captain.ARPAActive(this) && (owner == null || owner == this || owner.captain != captain))
+					ChaseBall();
+				else
+					InputMoveRun();
+				yield return null;
+			}
+		}
+
+		/// <summary>
+		/// A pass along the stick (or facing) to the team-mate PassKick finds, at 15 m/s; an outfield
+		/// receiver gets the stick, the keeper receives it as from the AI.
+		/// </summary>
+		bool PassToStick()
+		{
+			Vector3 s = captain.input.stick[0].dir, v;
+			Player receiver;
+			if (!PassKick(out v, out receiver, s.magnitude > 0.1f ? s.normalized : facing))
+				return false;
+			float t = Mathf.Max(v.magnitude / 15f, 0.3f);
+			Vector3 target = Ball._.pos + v;
+			Referee._.SetLastTouch(this, true, true);
+			playerPlatform.AnimKick();
+			Ball._.ShootBall(target, t, Vector3.zero);
+			SendMessage(captain, new Messages.KickedBall());
+			captain.finalAIDecision.aiPassStart = Platform.gameTime;
+			captain.finalAIDecision.aiPassTime = t;
+			captain.finalAIDecision.aiPassPoint = target;
+			captain.finalAIDecision.aiPassReceiver = receiver;
+			Master._.ClearPossessor(this);
+			Master._.SetPossessor(receiver, false, true);
+			if (receiver.isKeeper)
+				SendMessage(receiver, new Messages.ReceivePass());
+			else
+			{
+				captain.SetJoyPlayer(receiver, false);
+				SendMessage(receiver, new Messages.Player_GoToBaseJoystickControl());
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// A human set-play taker: it aims with the stick (the push gives the power) until the execute
+		/// press, runs to the ball and kicks it; then the referee goes on.
+		/// </summary>
+		public IEnumerable _JoystickControlSetPlayTaker_(Bridge.SetPlayKicks kick)
+		{
+			OnExit(() =>
+			{
+				joyLock = joyBlock = false;
+				captain.ClearJoyPlayer(this, false);
+				HideAimMarker();
+				return true;
+			});
+			if (captain.joyPlayer != this)
+			{
+				captain.ClearJoyPlayer(true);
+				captain.SetJoyPlayer(this, false);
+			}
+			joyLock = true;
+			yield return ProcThread.initialised;
+			// Unaimed: a corner towards the penalty spot, a goal kick up the middle, others at goal.
+			Vector3 b = Ball._.pos;
+			Vector3 target = kick == Bridge.SetPlayKicks.Corner ? new Vector3(0, 0, Mathf.Sign(b.z) * (Tunables.pitchLength - 11f))
+				: kick == Bridge.SetPlayKicks.GoalKick ? Vector3.zero : captain.targetGoalPosition;
+			Vector3 d = (target - b).ZeroY().normalized * 0.6f;
+			while (Loop() && !captain.input.CheckSetPlayExecute())
+			{
+				Vector3 s = captain.input.stick[0].dir;
+				if (s.magnitude > 0.2f)
+					d = s;
+				facing = d.normalized;
+				ShowAimMarker();
+				yield return null;
+			}
+			HideAimMarker();
+			yield return _RunToBall_();
+			Master._.ClearPossessor(this);
+			yield return LobKick(d, false, true);
+			SendMessage(Referee._, new Messages.Referee_Go());
+		}
 
 		void ShowAimMarker() { aimMarker = true; }
 		void HideAimMarker() { aimMarker = false; }

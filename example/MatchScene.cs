@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Game;
 
 /// <summary>
@@ -8,9 +9,13 @@ using Game;
 /// </summary>
 public static class MatchScene
 {
-	public static Global Build(bool withHud = true)
+	/// <summary>
+	/// reset: the engine starts afresh first; SceneManager's "Match" builds without (see Register).
+	/// </summary>
+	public static Global Build(bool withHud = true, bool reset = true)
 	{
-		EngineLoop.Reset();
+		if (reset)
+			EngineLoop.Reset();
 		new GameObject("Ball").AddComponent<UBall>();
 		if (withHud)
 			BuildHud();
@@ -31,6 +36,12 @@ public static class MatchScene
 		g.awayPlayers = Team("Away");
 		global.SetActive(true);
 		return g;
+	}
+
+	/// <summary> The scene "Match" that MatchStarter loads. </summary>
+	public static void Register()
+	{
+		SceneManager.RegisterScene("Match", () => Build(true, false));
 	}
 
 	static void BuildHud()

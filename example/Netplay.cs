@@ -1,16 +1,22 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using Lobby;
 using UnityEngine;
+using Game;
+using Input = UnityEngine.Input;
 
 /// <summary>
 /// The online menu in a console: makes the objects that outlive every scene, presents Matchmaking's
-/// requests as the menu would and prints the status keys as they change, until the match would
-/// start. Arguments: find | invite NAME | accept, then optionally team=TEAM, cancel=SECONDS or
-/// quit=SECONDS (that request is presented so many seconds after the first one).
+/// requests as the menu would and prints the status keys as they change, then plays the match.
+/// Arguments: find | invite NAME | accept, then optionally team=TEAM, cancel=SECONDS or
+/// quit=SECONDS (that request is presented so many seconds after the first one), half=SECONDS (the
+/// match's halves), script=PATH (this machine's gamepad, P1).
 /// </summary>
 public static class Netplay
 {
+	const int printEvery = 300;
+
 	public static int Run(string[] args)
 	{
 		string mode = args.Length > 1 ? args[1] : "find";
@@ -23,7 +29,11 @@ public static class Netplay
 			if (a.StartsWith("cancel=")) stop = new Matchmaking.Requests.Cancel();
 			if (a.StartsWith("quit=")) stop = new Matchmaking.Requests.QuitMatch();
 			if (stop != null && stopAfter < 0) stopAfter = double.Parse(value);
+			if (a.StartsWith("half=")) Configuration.halfLength = int.Parse(value);
+			if (a.StartsWith("script=")) Input.LoadScript(value);
 		}
+		bool pad = Array.Exists(args, a => a.StartsWith("script="));
+		MatchScene.Register();
 		if (mode == "invite") LobbyService.friendToInvite = args.Length > 2 ? args[2] : null;
 
 		new GameObject("SteamManager").AddComponent<SteamManager>();
@@ -32,11 +42,13 @@ public static class Netplay
 		Matchmaking.PresentRequest(new Matchmaking.Requests.Startup());
 
 		string shown = null;
+		bool infoShown = false;
+		int printed = -1;
 		DateTime start = DateTime.UtcNow;
 		for (;;)
 		{
 			EngineLoop.Frame();
-			Thread.Sleep(10);
+			if (Matchmaking.status != Matchmaking.Status.InMatch) Thread.Sleep(10);
 			double t = (DateTime.UtcNow - start).TotalSeconds;
 			string line = Matchmaking.status + "  " + MatchmakingMessages.primaryInfo.key + " / " + MatchmakingMessages.secondaryInfo.key;
 			if (line != shown) Console.WriteLine(t.ToString("0.00").PadLeft(6) + "s  " + line);
@@ -65,13 +77,32 @@ public static class Netplay
 				Console.WriteLine(request.GetType().Name + (request.canceled ? " cancelled" : request.hasError ? " failed: " + request.error : " done"));
 				return 0;
 			}
-			if (Matchmaking.status == Matchmaking.Status.StartingMatch)
+			if (Matchmaking.status == Matchmaking.Status.StartingMatch && !infoShown)
 			{
+				infoShown = true;
 				Console.WriteLine("prematch info exchanged: " + NetManager.myOnlineID + " (" + RankManager.OwnRanking + ") vs " + NetManager.opponentOnlineID + " (" + RankManager.OpponentRanking + "); home " + DataManager.homeTeam + ", away " + DataManager.awayTeam + "; seed " + Matchmaking._.matchSeed + (Matching.isHost ? "; hosting" : "; guest"));
-				Console.WriteLine("the match would start now: MatchStarter.StartNetplay (#8)");
-				// The opponent may still be reading our info: keep the connection a moment.
-				Thread.Sleep(1000);
-				return 0;
+			}
+			if (Matchmaking.status == Matchmaking.Status.InMatch && Referee._ != null)
+			{
+				if (Frame.frameCount % printEvery == 0 && Frame.frameCount != printed)
+				{
+					printed = Frame.frameCount;
+					Vector3 b = Ball._.pos;
+					Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "frame {0}  {1}-{2}  ball ({3:F4}, {4:F4}, {5:F4})", printed, Referee._.scoreHome, Referee._.scoreAway, b.x, b.y, b.z));
+				}
+				// Nobody at this pad: a person would press submit on the half-time and full-time screens.
+				if (!pad) Input.SetButton("P1_Submit", EndTimeScreen._.shown && !Input.GetButton("P1_Submit"));
+				bool lost = EndTimeScreen._.message != null;
+				if ((Referee._.matchOver || lost) && stop == null)
+				{
+					Console.WriteLine(lost ? "disconnection screen: " + EndTimeScreen._.message : "full time " + GameHUD._.homeName.text + " " + Referee._.scoreHome + "-" + Referee._.scoreAway + " " + GameHUD._.awayName.text + " at frame " + Frame.frameCount + "; ratings: own " + RankManager.OwnRanking + ", opponent " + RankManager.OpponentRanking + "; match in progress " + RankManager.netplayStatus);
+					// The opponent may still be stepping its last frames: keep the connection a moment.
+					for (var end = DateTime.UtcNow.AddSeconds(1); DateTime.UtcNow < end; Thread.Sleep(10)) EngineLoop.Frame();
+					stop = new Matchmaking.Requests.QuitMatch();
+					Console.WriteLine("present " + stop.GetType().Name);
+					Matchmaking.PresentRequest(stop);
+				}
+				continue;
 			}
 			// The error's keys come once the teardown has run.
 			if (Matchmaking.status != Matchmaking.Status.Error) errorTime = -1;

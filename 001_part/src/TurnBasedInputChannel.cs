@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 /// <summary>
@@ -8,7 +7,10 @@ public class TurnBasedInputChannel : ITurnBasedPlayer<InputState>
 {
     public static TurnBasedInputChannel remotePlayer;
 
-    public InputState CurrentInput { get { throw new NotImplementedException("#8"); } }
+    /// <summary>
+    /// The input of the frame FrameRegulator is stepping.
+    /// </summary>
+    public InputState CurrentInput { get { return inputs[FrameRegulator.frame]; } }
 
     /// <summary>
     /// Every input registered so far, one a frame from frame 0.

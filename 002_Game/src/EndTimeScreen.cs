@@ -80,6 +80,9 @@ public class EndTimeScreen : MonoBehaviour
 
 	static bool Submitted()
 	{
+		// In netplay the submit comes with the exchanged input, so both machines go on at the same step.
+		if (Configuration.netPlay && NetplayConnection._.connected)
+			return Game.Captain.home.input.CheckPressed(InputActions.Submit) || Game.Captain.away.input.CheckPressed(InputActions.Submit);
 		if (UInput._ != null)
 			return UInput._.menuInputs.Exists(input => input != null && input.CheckSubmit());
 		return Input.GetButtonDown("Submit");

@@ -16,6 +16,8 @@ public class Global : ProcBehaviour
 
 	public bool GUIMode { get; set; }
 
+	FrameRegulator regulator;
+
 	void Awake()
 	{
 		_ = this;
@@ -25,6 +27,7 @@ public class Global : ProcBehaviour
 	{
 		Platform.gameTime = 0;
 		Frame.frameCount = 0;
+		Frame.skipUpdate = false;
 		Pause.SetImmediate(false);
 		Pause.SetRunningImmediate(false);
 		Master._ = new Master();
@@ -36,6 +39,15 @@ public class Global : ProcBehaviour
 		Captain.away = new Captain(Captain.Side.Away, Configuration.awayHuman, false);
 		Captain.home.other = Captain.away;
 		Captain.away.other = Captain.home;
+		if (Configuration.netPlay)
+		{
+			// Both sides play from the exchanged inputs: this machine's pad (P1) through its own channel.
+			var pad = new LocalController(InputSource.Player1) { channel = new TurnBasedInputChannel() };
+			TurnBasedInputChannel remote = TurnBasedInputChannel.remotePlayer;
+			Captain.home.input.controller = new RemoteTurnBasedController(Configuration.isHost ? pad.channel : remote);
+			Captain.away.input.controller = new RemoteTurnBasedController(Configuration.isHost ? remote : pad.channel);
+			regulator = new FrameRegulator(pad, remote);
+		}
 		AddPlayers(Captain.home, homePlayers, 0);
 		AddPlayers(Captain.away, awayPlayers, 100);
 		UGameRecorder._.Reset();
@@ -60,6 +72,12 @@ public class Global : ProcBehaviour
 
 	void FixedUpdate()
 	{
+		if (regulator != null && !regulator.Step())
+		{
+			if (GameHUD._ != null)
+				GameHUD._.StepUpdate();
+			return;
+		}
 		foreach (Game.Input input in Game.Input.controllers)
 			input.StepUpdate();
 		// While a replay plays the records back the match stands still and the players only animate.

@@ -12,6 +12,7 @@ namespace UnityEngine
         string m_name;
         internal bool destroyed;
         internal bool destroyPending;
+        internal bool keptOnLoad;
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
 
@@ -44,8 +45,12 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        /// <summary>No scenes are loaded or unloaded here, so every object already survives.</summary>
-        public static void DontDestroyOnLoad(Object target) { }
+        /// <summary>The target's GameObject survives SceneManager.LoadScene.</summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go != null) go.keptOnLoad = true;
+        }
 
         /// <summary>
         /// Copies a GameObject with its children and components (or the GameObject of a component,
@@ -80,7 +85,7 @@ namespace UnityEngine
         {
             for (Type t = from.GetType(); t != stop && t != null; t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && (t.Assembly == s_engine
+                    if (!f.IsDefined(typeof(NonSerializedAttribute)) && (t.Assembly == s_engine
                         || (f.IsPublic || f.IsDefined(typeof(SerializeFieldAttribute))) && !f.IsInitOnly && Serializable(f.FieldType)))
                         f.SetValue(to, CopyValue(f.GetValue(from), map, depth));
         }
@@ -119,7 +124,7 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             if (IsList(t)) return Serializable(t.GetGenericArguments()[0]);
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
-                || t.Assembly == s_engine || (t.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Delegate).IsAssignableFrom(t);
+                || t.Assembly == s_engine || t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t);
         }
     }
 }

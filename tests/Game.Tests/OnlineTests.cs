@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -8,11 +9,19 @@ using Lobby;
 using UnityEngine;
 using Xunit;
 
-public class OnlineTests
+public class OnlineTests : IDisposable
 {
 	public OnlineTests()
 	{
 		Environment.SetEnvironmentVariable("LOBBY_PATH", Path.Combine(Path.GetTempPath(), "lobby-tests-" + Guid.NewGuid()));
+		EngineLoop.Reset();
+		MatchScene.Register();
+	}
+
+	public void Dispose()
+	{
+		Configuration.netPlay = Configuration.isHost = Configuration.homeHuman = Configuration.awayHuman = false;
+		ProjectGlobals.Input.inputIgnored = false;
 		EngineLoop.Reset();
 	}
 
@@ -79,7 +88,7 @@ public class OnlineTests
 	}
 
 	[Fact]
-	public void AnOpponentJoiningLeadsToPrepingMatchAndThePrematchInfoExchange()
+	public void AnOpponentJoiningLeadsThroughPrepingMatchAndThePrematchInfoExchangeToTheMatch()
 	{
 		StartUp();
 		DataManager.netplayTeam = TeamID.Brazil;
@@ -93,6 +102,7 @@ public class OnlineTests
 		Assert.Equal("Guest", Matching.currentSession.GetOpponent().memberName);
 
 		var guest = new GameObject("guest").AddComponent<NetplayConnection>();
+		UnityEngine.Object.DontDestroyOnLoad(guest);
 		guest.ConnectAsGuest(new Matching.Session(new LobbySession { Id = id }, false));
 		Assert.True(RunUntil(() => guest.connected));
 		var info = new byte[12];
@@ -105,8 +115,14 @@ public class OnlineTests
 		Assert.Equal(TeamID.Japan, DataManager.awayTeam);
 		Assert.Equal(12, Receive(guest, NetworkMessageType.PrematchInfo).Length);
 
-		CancelToAvailable();
-		Assert.True(find.canceled);
+		Assert.True(RunUntil(() => find.done));
+		Assert.Equal(Matchmaking.Status.InMatch, status);
+		Assert.True(Configuration.netPlay && Configuration.isHost && Global._ != null);
+		Assert.False(ProjectGlobals.Input.inputIgnored);
+		var quit = new Matchmaking.Requests.QuitMatch();
+		Matchmaking.PresentRequest(quit);
+		Assert.True(RunUntil(() => quit.done && status == Matchmaking.Status.Available));
+		Assert.False(Matching.inSession);
 	}
 
 	[Fact]
@@ -174,5 +190,75 @@ public class OnlineTests
 		Assert.True(RunUntil(() => TurnBasedInputChannel.remotePlayer.inputs.Count >= 3));
 		RunUntil(() => false, 0.1);
 		Assert.Equal(new[] { 1, 2, 3 }, TurnBasedInputChannel.remotePlayer.inputs.ConvertAll(s => s.Buttons));
+	}
+
+	[Fact]
+	public void FrameRegulatorStepsAFrameOnlyWhenBothInputsAreThere()
+	{
+		var (host, guest) = Connect();
+		new GameObject("sharing").AddComponent<NetInputSharing>();
+		var pad = new LocalController(InputSource.Player1) { channel = new TurnBasedInputChannel() };
+		var remote = new TurnBasedInputChannel();
+		var regulator = new FrameRegulator(pad, remote);
+		for (int i = 0; i < FrameRegulator.delay; i++)
+		{
+			Assert.False(regulator.Step());
+			Assert.Equal(FrameRegulator.reasons.BUFFER_FILLING, regulator.reason);
+		}
+		Assert.False(regulator.Step());
+		Assert.Equal(FrameRegulator.reasons.WAITING_FOR_REMOTE, regulator.reason);
+		remote.RegisterInput(new InputState { Buttons = 4 });
+		Assert.True(regulator.Step());
+		Assert.Equal(0, FrameRegulator.frame);
+		Assert.Equal(4, remote.CurrentInput.Buttons);
+		Assert.False(regulator.Step());
+		Assert.False(regulator.Step());
+		Assert.Equal(FrameRegulator.reasons.WAITING_FOR_REMOTE, regulator.reason);
+		Assert.Equal(FrameRegulator.delay + 2, pad.channel.inputs.Count);
+		Assert.NotNull(Receive(guest, NetworkMessageType.SynchronizedInput));
+
+		host.CloseConnection();
+		Assert.False(regulator.Step());
+		Assert.Equal(FrameRegulator.reasons.OTHER, regulator.reason);
+	}
+
+	/// <summary>
+	/// One side of a netplay match, its opponent's inputs sent ahead through the other connection:
+	/// the ball's position at each frame. The host's pad pushes the stick up, the guest's is left alone.
+	/// </summary>
+	static List<Vector3> PlayAs(bool isHost, int frames)
+	{
+		EngineLoop.Reset();
+		var (host, guest) = Connect();
+		UnityEngine.Object.DontDestroyOnLoad(host);
+		UnityEngine.Object.DontDestroyOnLoad(guest);
+		RankManager.EnsureInitialized();
+		Input.SetAxis("P1_MoveY", isHost ? 1 : 0);
+		using (var stream = new MemoryStream())
+		using (var writer = new BinaryWriter(stream))
+		{
+			writer.Write(0);
+			writer.Write(-1);
+			writer.Write(0);
+			for (int f = 0; f < frames; f++) writer.Write(new InputState { AxisY = isHost ? 0 : 1 });
+			guest.Send(NetworkMessageType.SynchronizedInput, stream.ToArray(), 0, (int)stream.Length, false);
+		}
+		MatchStarter.StartNetplay(isHost, isHost ? "127.0.0.1" : null, 7);
+		var ball = new List<Vector3>();
+		for (var sw = Stopwatch.StartNew(); ball.Count < frames && sw.Elapsed.TotalSeconds < 20; )
+		{
+			EngineLoop.Frame();
+			if (Game.Frame.frameCount == ball.Count + 1) ball.Add(Game.Ball._.pos);
+		}
+		return ball;
+	}
+
+	[Fact]
+	public void HostAndGuestGivenTheSameInputsPlayTheSameMatch()
+	{
+		List<Vector3> asHost = PlayAs(true, 900), asGuest = PlayAs(false, 900);
+		Assert.Equal(900, asHost.Count);
+		Assert.Equal(asHost, asGuest);
+		Assert.NotEqual(asHost[0], asHost[899]);
 	}
 }

@@ -109,6 +109,8 @@ namespace Game
 			}
 			if (scoreHome == scoreAway && Configuration.penaltyShootout)
 				yield return _Shootout_();
+			if (Configuration.netPlay)
+				MatchStarter.FullTime(scoreHome, scoreAway);
 			yield return _Whistle_(EndTimeScreen.MessageScreenTypes.fullTime, "Full time", false);
 			SendAll(p => new Messages.GameFlow_LeavePitch());
 			matchOver = true;

@@ -110,8 +110,14 @@ public static class MatchScene
 		var hud = GameHUD._;
 		string clock = hud.injuryTime.gameObject.activeSelf ? Text(hud.injuryTime) : Text(hud.clockMinutes) + Text(hud.clockSeconds);
 		string ball = hud.commentary.gameObject.activeSelf ? Text(hud.commentary) : Text(hud.possessor);
-		return string.Format("{0,-11} {1} {2} {3} - {4} {5} {6}  [{7} | {8}]  {9}", clock, Text(hud.homeName), Text(hud.homeCode),
-			Text(hud.homeScore), Text(hud.awayScore), Text(hud.awayCode), Text(hud.awayName), Text(hud.homeTactic), Text(hud.awayTactic), ball);
+		return string.Format("{0,-11} {1} {2} {3} {4} - {5} {6} {7} {8}  [{9} | {10}]  {11}", clock, Text(hud.homeName), Text(hud.homeCode), End(hud.homeArrow),
+			Text(hud.homeScore), Text(hud.awayScore), End(hud.awayArrow), Text(hud.awayCode), Text(hud.awayName), Text(hud.homeTactic), Text(hud.awayTactic), ball);
+	}
+
+	/// <summary> The way the team attacks, as its arrow points: up the pitch or down. </summary>
+	static string End(HUDElement arrow)
+	{
+		return arrow.transform.up.y > 0 ? "^" : "v";
 	}
 
 	static string Text(HUDElement e)

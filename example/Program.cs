@@ -17,6 +17,16 @@ public static class Program
 			if (args.Length > 1 && int.TryParse(args[1], out half))
 				Configuration.halfLength = half;
 			Configuration.penaltyShootout = Array.IndexOf(args, "shootout") > 0;
+			// The menu's part: the two teams, and the match's random numbers.
+			DataManager.homeTeam = TeamID.England;
+			DataManager.awayTeam = TeamID.Brazil;
+			foreach (string a in args)
+			{
+				string value = a.Substring(a.IndexOf('=') + 1);
+				if (a.StartsWith("home=")) DataManager.homeTeam = Enum.Parse<TeamID>(value, true);
+				if (a.StartsWith("away=")) DataManager.awayTeam = Enum.Parse<TeamID>(value, true);
+				if (a.StartsWith("seed=")) Platform.SetSeed(int.Parse(value));
+			}
 			// A gamepad script (a file argument) plays the home team.
 			string pad = Array.Find(args, File.Exists);
 			Configuration.homeHuman = pad != null;
@@ -35,7 +45,7 @@ public static class Program
 		case "frames":
 			return RunFrames(args.Length > 1 ? int.Parse(args[1]) : 120);
 		default:
-			Console.Error.WriteLine("usage: example [frames N | match [halfSeconds] [shootout] [gamepadScript] | steamid]");
+			Console.Error.WriteLine("usage: example [frames N | match [halfSeconds] [shootout] [gamepadScript] [home=TEAM] [away=TEAM] [seed=N] | steamid | netplay ...]");
 			return 2;
 		}
 	}

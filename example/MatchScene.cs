@@ -77,15 +77,30 @@ public static class MatchScene
 	}
 
 	/// <summary>
-	/// Runs frames until the referee ends the match, printing the HUD once per minute of the clock.
+	/// Runs frames until the referee ends the match, printing the HUD once per minute of the clock;
+	/// verbose also prints each player who gets the ball and each kick whose path ends in a goal.
 	/// </summary>
-	public static int Run()
+	public static int Run(bool verbose = false)
 	{
 		int lastMinute = -1;
 		string said = null;
+		Player holder = null;
+		float shot = -1;
 		while (Referee._ == null || !Referee._.matchOver)
 		{
 			EngineLoop.Frame();
+			if (verbose && Master._.currentPossessor != null && Master._.currentPossessor != holder)
+			{
+				holder = Master._.currentPossessor;
+				Console.WriteLine("{0,-11} {1} ({2}) has the ball", ClockText(), holder.data.fullName, holder.captain.side);
+			}
+			Vector3 end = Ball._.predictedExitBounds;
+			if (verbose && Ball._.lastBallTouch != shot && Ball._.predictedExitBoundsTime > 0 && Mathf.Abs(end.z) > Tunables.pitchLength
+				&& Mathf.Abs(end.x) < Tunables.goalHalfWidth && end.y < Tunables.goalHeight && Referee._.lastTouch != null)
+			{
+				shot = Ball._.lastBallTouch;
+				Console.WriteLine("{0,-11} shot on goal by {1} ({2})", ClockText(), Referee._.lastTouch.data.fullName, Referee._.lastTouch.captain.side);
+			}
 			if (GameHUD._.commentary.text != said)
 			{
 				said = GameHUD._.commentary.text;
@@ -108,10 +123,16 @@ public static class MatchScene
 	static string Report()
 	{
 		var hud = GameHUD._;
-		string clock = hud.injuryTime.gameObject.activeSelf ? Text(hud.injuryTime) : Text(hud.clockMinutes) + Text(hud.clockSeconds);
+		string clock = ClockText();
 		string ball = hud.commentary.gameObject.activeSelf ? Text(hud.commentary) : Text(hud.possessor);
 		return string.Format("{0,-11} {1} {2} {3} {4} - {5} {6} {7} {8}  [{9} | {10}]  {11}", clock, Text(hud.homeName), Text(hud.homeCode), End(hud.homeArrow),
 			Text(hud.homeScore), Text(hud.awayScore), End(hud.awayArrow), Text(hud.awayCode), Text(hud.awayName), Text(hud.homeTactic), Text(hud.awayTactic), ball);
+	}
+
+	static string ClockText()
+	{
+		var hud = GameHUD._;
+		return hud.injuryTime.gameObject.activeSelf ? Text(hud.injuryTime) : Text(hud.clockMinutes) + Text(hud.clockSeconds);
 	}
 
 	/// <summary> The way the team attacks, as its arrow points: up the pitch or down. </summary>

@@ -37,7 +37,7 @@ public static class Program
 				new GameObject("UInput").AddComponent<UInput>();
 				Input.LoadScript(pad);
 			}
-			return MatchScene.Run();
+			return MatchScene.Run(Array.IndexOf(args, "verbose") > 0);
 		case "steamid":
 			return SteamIDScene.Run();
 		case "netplay":
@@ -45,7 +45,7 @@ public static class Program
 		case "frames":
 			return RunFrames(args.Length > 1 ? int.Parse(args[1]) : 120);
 		default:
-			Console.Error.WriteLine("usage: example [frames N | match [halfSeconds] [shootout] [gamepadScript] [home=TEAM] [away=TEAM] [seed=N] | steamid | netplay ...]");
+			Console.Error.WriteLine("usage: example [frames N | match [halfSeconds] [shootout] [gamepadScript] [home=TEAM] [away=TEAM] [seed=N] [verbose] | steamid | netplay ...]");
 			return 2;
 		}
 	}

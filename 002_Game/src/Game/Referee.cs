@@ -233,30 +233,16 @@ namespace Game
 		{
 			yield return _Stoppage_("Throw-in " + team.side);
 			setPlayBallPosition = spot;
-			PlaceBall(spot);
-			Player taker = Nearest(Outfield(team), spot);
-			parked.Clear();
-			foreach (var p in team.team)
-				Role(p, p == taker ? new Messages.GameFlow_TakeThrowIn() : (ProcMessage)new Messages.GameFlow_SupportThrowIn(), p != taker);
-			foreach (var p in team.other.team)
-				Role(p, new Messages.GameFlow_DefendThrowIn(), true);
-			yield return _InPlace_();
-			yield return _Start_(taker, () => go);
+			yield return _SetPlay_(team, spot, Nearest(Outfield(team), spot), new Messages.GameFlow_TakeThrowIn(),
+				() => new Messages.GameFlow_SupportThrowIn(), () => new Messages.GameFlow_DefendThrowIn());
 		}
 
 		IEnumerable _Corner_(Captain team, Vector3 corner)
 		{
 			yield return _Stoppage_("Corner " + team.side);
 			setPlayBallPosition = corner;
-			PlaceBall(corner);
-			Player taker = Nearest(Outfield(team), corner);
-			parked.Clear();
-			foreach (var p in team.team)
-				Role(p, p == taker ? new Messages.GameFlow_TakeCorner() : (ProcMessage)new Messages.GameFlow_SupportCorner(), p != taker);
-			foreach (var p in team.other.team)
-				Role(p, new Messages.GameFlow_DefendCorner(), true);
-			yield return _InPlace_();
-			yield return _Start_(taker, () => go);
+			yield return _SetPlay_(team, corner, Nearest(Outfield(team), corner), new Messages.GameFlow_TakeCorner(),
+				() => new Messages.GameFlow_SupportCorner(), () => new Messages.GameFlow_DefendCorner());
 		}
 
 		IEnumerable _GoalKick_(Captain team, Vector3 exit)
@@ -265,16 +251,22 @@ namespace Game
 			setPlayBallPosition = exit;
 			// Where _SetGoalKick_ takes it from.
 			var spot = new Vector3(exit.x < 0 ? 8.5f : -8.5f, 0, Mathf.Sign(exit.z) * (Tunables.pitchLength - 0.5f));
-			PlaceBall(spot);
-			Player keeper = Keeper(team);
+			yield return _SetPlay_(team, spot, Keeper(team), new Messages.GameFlow_TakeSetGoalKick(),
+				() => new Messages.GameFlow_SupportSetPlayKick { kickType = Bridge.SetPlayKicks.GoalKick, kickPos = spot }, () => new Messages.GameFlow_DefendGoalKick());
+		}
+
+		/// <summary> A throw-in, corner or goal kick: the taker's side takes or supports, the other defends. </summary>
+		IEnumerable _SetPlay_(Captain team, Vector3 ball, Player taker, ProcMessage take, Func<ProcMessage> support, Func<ProcMessage> defend)
+		{
+			yield return immediate;
+			PlaceBall(ball);
 			parked.Clear();
 			foreach (var p in team.team)
-				Role(p, p == keeper ? new Messages.GameFlow_TakeSetGoalKick()
-					: (ProcMessage)new Messages.GameFlow_SupportSetPlayKick { kickType = Bridge.SetPlayKicks.GoalKick, kickPos = spot }, p != keeper);
+				Role(p, p == taker ? take : support(), p != taker);
 			foreach (var p in team.other.team)
-				Role(p, new Messages.GameFlow_DefendGoalKick(), true);
+				Role(p, defend(), true);
 			yield return _InPlace_();
-			yield return _Start_(keeper, () => go);
+			yield return _Start_(taker, () => go);
 		}
 
 		IEnumerable _Foul_(Player offender)

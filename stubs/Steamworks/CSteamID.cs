@@ -7,8 +7,6 @@ namespace Steamworks
 
         public CSteamID(ulong ulSteamID) { m_SteamID = ulSteamID; }
 
-        public static explicit operator ulong(CSteamID id) => id.m_SteamID;
-        public static explicit operator CSteamID(ulong value) => new CSteamID(value);
         public static bool operator ==(CSteamID a, CSteamID b) => a.m_SteamID == b.m_SteamID;
         public static bool operator !=(CSteamID a, CSteamID b) => a.m_SteamID != b.m_SteamID;
         public bool Equals(CSteamID other) => m_SteamID == other.m_SteamID;

@@ -5,7 +5,6 @@ namespace Steamworks
     {
         static bool running;
 
-        public static bool RestartAppIfNecessary(AppId_t unOwnAppID) => false;
 
         public static bool Init()
         {

@@ -6,7 +6,6 @@ namespace Steamworks
         public ulong m_SteamLeaderboard;
 
         public static explicit operator SteamLeaderboard_t(ulong value) => new SteamLeaderboard_t { m_SteamLeaderboard = value };
-        public static explicit operator ulong(SteamLeaderboard_t lb) => lb.m_SteamLeaderboard;
         public static bool operator ==(SteamLeaderboard_t a, SteamLeaderboard_t b) => a.m_SteamLeaderboard == b.m_SteamLeaderboard;
         public static bool operator !=(SteamLeaderboard_t a, SteamLeaderboard_t b) => a.m_SteamLeaderboard != b.m_SteamLeaderboard;
         public bool Equals(SteamLeaderboard_t other) => m_SteamLeaderboard == other.m_SteamLeaderboard;

@@ -168,17 +168,5 @@ namespace Steamworks
                 CallbackDispatcher.Post(new UserAchievementStored_t { m_nGameID = game, m_rgchAchievementName = n });
             return true;
         }
-
-        public static bool ResetAllStats(bool bAchievementsToo)
-        {
-            if (!statsLoaded) return false;
-            lock (pending) pending.Clear();
-            if (bAchievementsToo)
-            {
-                string key = UserKey;
-                SteamStore.Use(s => s.Achievements.Remove(key));
-            }
-            return true;
-        }
     }
 }

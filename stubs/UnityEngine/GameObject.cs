@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
         public Transform transform { get { return m_transform; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_activeSelf; } }
         public bool activeInHierarchy
         {
@@ -79,32 +78,20 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            Collect(found, includeInactive, true);
-            return found.Count > 0 ? found[0] : default(T);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
-            Collect(found, includeInactive, false);
+            Collect(found, includeInactive);
             return found.ToArray();
         }
 
-        bool Collect<T>(List<T> found, bool includeInactive, bool firstOnly)
+        void Collect<T>(List<T> found, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) return false;
+            if (!includeInactive && !activeInHierarchy) return;
             foreach (Component c in components)
-                if (c is T t)
-                {
-                    found.Add(t);
-                    if (firstOnly) return true;
-                }
+                if (c is T t) found.Add(t);
             foreach (Transform child in m_transform.children)
-                if (child.gameObject.Collect(found, includeInactive, firstOnly) && firstOnly) return true;
-            return false;
+                child.gameObject.Collect(found, includeInactive);
         }
 
         /// <summary>The first active GameObject with this name.</summary>

@@ -29,12 +29,6 @@ namespace UnityEngine
             if (routine != null) routine.done = true;
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in EngineLoop.coroutines)
-                if (c.owner == this && c.root == routine) c.done = true;
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in EngineLoop.coroutines)

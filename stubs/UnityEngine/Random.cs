@@ -29,13 +29,5 @@ namespace UnityEngine
 
         /// <summary>min..max, both ends included.</summary>
         public static float Range(float min, float max) { return min + (max - min) * value; }
-
-        /// <summary>min..max-1; min when they are equal; (max, min] when max is below min.</summary>
-        public static int Range(int min, int max)
-        {
-            if (min < max) return min + (int)(Next() % (uint)(max - min));
-            if (min > max) return min - (int)(Next() % (uint)(min - max));
-            return min;
-        }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
         internal static double now;
         internal static Stopwatch clock = Stopwatch.StartNew();
 
-        public static float time { get { return (float)now; } }
         public static float deltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
         public static int frameCount { get; internal set; }

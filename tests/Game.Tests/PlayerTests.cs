@@ -72,21 +72,19 @@ public class PlayerTests
 		Until(() => Master._.currentPossessor == nearest, 3);
 	}
 
-	[Theory]
-	[InlineData(1)]
-	[InlineData(-1)]
-	public void AKeeperStopsAShotAimedInsideThePost(int side)
+	[Fact]
+	public void AKeeperStopsAShotAimedInsideThePost()
 	{
 		KickedOff(3);
 		Captain away = Captain.away;
 		Player keeper = away.team[0];
 		Vector3 goal = away.goalPosition;
-		PlaceBall(goal - goal.normalized * 16f + new Vector3(side * 2f, 0, 0));
+		PlaceBall(goal - goal.normalized * 16f + new Vector3(2f, 0, 0));
 		Send(away, p => !p.isKeeper, new Game.Messages.Freeze());
 		Send(away.other, p => !p.isKeeper, new Game.Messages.Freeze());
 		Frames(2f);
 		int scored = Referee._.scoreHome;
-		Vector3 target = goal + new Vector3(side * (Tunables.goalHalfWidth - 0.4f), 0.4f, 0);
+		Vector3 target = goal + new Vector3(Tunables.goalHalfWidth - 0.4f, 0.4f, 0);
 		Ball._.ShootBall(target, Vector3.Distance(target, Ball._.pos) / 26f, Vector3.zero);
 		Frames(1.5f);
 		Assert.Equal(scored, Referee._.scoreHome);

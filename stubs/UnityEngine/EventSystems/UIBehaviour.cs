@@ -1,12 +1,8 @@
-// Stand-in for the Unity engine: UIBehaviour, the base of UI components (message methods overridable).
+// Stand-in for the Unity engine: UIBehaviour, the base of UI components (Awake overridable).
 namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake() { }
-        protected virtual void OnEnable() { }
-        protected virtual void Start() { }
-        protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
     }
 }

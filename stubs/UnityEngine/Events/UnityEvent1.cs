@@ -7,7 +7,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 
         /// <summary>Calls the listeners in the order they were added.</summary>
         public void Invoke(T0 arg0)

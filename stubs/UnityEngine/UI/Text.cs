@@ -4,7 +4,5 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public virtual string text { get; set; } = "";
-        public Font font { get; set; }
-        public int fontSize { get; set; } = 14;
     }
 }

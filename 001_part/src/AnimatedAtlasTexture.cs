@@ -81,7 +81,7 @@ public class AnimatedAtlasTexture : ProcBehaviour {
 
         renderer.enabled = true;
 
-        m_frameIndex = animFrames;
+        m_frameIndex = 0;
         m_rowIndex = Mathf.Clamp(animRow, 0, animCount);
 
         AddProc(_UpdateTiling_());
@@ -163,15 +163,6 @@ public class AnimatedAtlasTexture : ProcBehaviour {
         yield return initialised;
 
         while (Loop() && m_isPlaying) {
-            if (m_frameIndex % animFrames == 0 && playOnce) {
-                // disable uses renderer.enabled = false
-                if (disableUponCompletion && renderer != null)
-                    renderer.enabled = false;
-
-                m_isPlaying = false;
-                break;
-            }
-
             ApplyOffset ();
 
             // Advances and wraps the column: with 4 frames, 0, 1, 2, 3, 0.
@@ -180,6 +171,15 @@ public class AnimatedAtlasTexture : ProcBehaviour {
             // At 12 fps each frame lasts about 0.083 s; a framesPerSecond of 0 gives an infinite
             // wait that ends only when playback stops.
             yield return _WaitForSec_(1 / framesPerSecond);
+
+            if (m_frameIndex % animFrames == 0 && playOnce) {
+                // disable uses renderer.enabled = false
+                if (disableUponCompletion && renderer != null)
+                    renderer.enabled = false;
+
+                m_isPlaying = false;
+                break;
+            }
         }
 
         yield break;

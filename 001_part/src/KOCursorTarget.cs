@@ -36,9 +36,11 @@ public class KOCursorTarget : MonoBehaviour
             cursor = data.cursor;
     }
 
+    /// <summary> A target keeps its cursor while that cursor is scoped to it. </summary>
     public virtual void OnDeselect(BaseEventData eventData)
     {
-        cursor = null;
+        if (cursor == null || cursor.parent != this)
+            cursor = null;
     }
 
     public bool IsAllowed(InputSource player)

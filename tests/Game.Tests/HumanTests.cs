@@ -89,6 +89,21 @@ public class HumanTests : IDisposable
 	}
 
 	[Fact]
+	public void APassAlongTheHeldStickReachesTheTeamMate()
+	{
+		Player p = OnTheBall();
+		Player mate = Captain.home.team.Find(m => m != p && !m.isKeeper && Vector3.Distance(m.pos, p.pos) is > 8f and < 30f);
+		Vector3 dir = (mate.pos - p.pos).ZeroY().normalized;
+		Stick(dir.x, dir.z);
+		Press("Pass");
+		Player receiver = Captain.home.joyPlayer;
+		Assert.NotSame(p, receiver);
+		Frames(180);
+		Assert.Same(receiver, Master._.currentPossessor);
+		Assert.True(receiver.ballDistance <= Tunables._.dribbling.disengageDistance, "ball at " + receiver.ballDistance);
+	}
+
+	[Fact]
 	public void HoldingTheTacticButtonChangesTheTacticAndItsName()
 	{
 		Hold("Tactics", true);

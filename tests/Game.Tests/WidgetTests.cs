@@ -93,18 +93,30 @@ public class WidgetTests
 	}
 
 	[Fact]
-	public void ModalTargetTakesFocusOnTheFirstSubmitAndValidatesOnTheSecond()
+	public void ModalTargetKeepsTheCursorOnItsChildUntilCancelAndValidatesOnTheSecondSubmit()
 	{
 		Add<UInput>("Input");
 		var modal = Add<ModalTarget>("Modal");
+		var child = Add<KOCursorTarget>("Child", modal);
 		var cursor = Add<KOCursor>("Cursor");
 		cursor.input = UInput._.GetMenuController(0);
-		int validated = 0;
+		int validated = 0, canceled = 0;
 		modal.onValidated = m => validated++;
+		modal.onCanceled = m => canceled++;
+		EngineLoop.Frame();
 		cursor.Select(modal);
 		cursor.Submit();
 		Assert.True(modal.focused);
+		Assert.Same(child, cursor.target);
 
+		Frames(10);
+		Press("P1_Cancel");
+		modal.StepUpdate();
+		Assert.False(modal.focused);
+		Assert.Equal(1, canceled);
+		Assert.Same(modal, cursor.target);
+
+		cursor.Submit();
 		Frames(10);
 		Press("P1_Submit");
 		modal.StepUpdate();
@@ -355,16 +367,26 @@ public class WidgetTests
 		go.SetActive(true);
 		Assert.Equal(new Vector2(0.25f, 0.5f), atlas.material.mainTextureScale);
 
-		var xs = new List<float>();
-		var clock = Stopwatch.StartNew();
-		while (xs.Count < 5 && clock.Elapsed.TotalSeconds < 2)
+		var renderer = go.GetComponent<MeshRenderer>();
+		List<float> Columns(System.Func<List<float>, bool> more)
 		{
-			atlas.StepUpdate();
-			float x = atlas.material.mainTextureOffset.x % 1f;
-			if (xs.Count == 0 || xs[xs.Count - 1] != x) xs.Add(x);
-			Thread.Sleep(1);
+			var xs = new List<float>();
+			var clock = Stopwatch.StartNew();
+			while (more(xs) && clock.Elapsed.TotalSeconds < 2)
+			{
+				atlas.StepUpdate();
+				float x = atlas.material.mainTextureOffset.x;
+				if (xs.Count == 0 || xs[xs.Count - 1] != x) xs.Add(x);
+				Thread.Sleep(1);
+			}
+			return xs;
 		}
-		Assert.Equal(new[] { 0f, 0.25f, 0.5f, 0.75f, 0f }, xs);
+		Assert.Equal(new[] { 0f, 0.25f, 0.5f, 0.75f, 0f }, Columns(xs => xs.Count < 5));
+
+		atlas.playOnce = atlas.disableUponCompletion = true;
+		atlas.Play(1);
+		Assert.Equal(new[] { 0f, 0.25f, 0.5f, 0.75f }, Columns(xs => renderer.enabled));
+		Assert.False(renderer.enabled);
 	}
 
 	[Fact]

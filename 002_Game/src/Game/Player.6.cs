@@ -546,7 +546,7 @@ namespace Game
 		/// <summary> The ball that comes near is blocked: it bounces off the body if it reaches it. </summary>
 		void BallDeflectHandler()
 		{
-			IEnumerable block()
+			IEnumerable _Block_()
 			{
 				for (float t = 0; t < 0.5f && ballDistance < 2.5f; t += Platform.fixedDeltaTime)
 				{
@@ -561,7 +561,7 @@ namespace Game
 			On(typeof(Messages.BallHitYou), m =>
 			{
 				var t = new ProcThread();
-				t.AddProc(block());
+				t.AddProc(_Block_());
 				AddThread(t);
 				return true;
 			});
@@ -672,7 +672,7 @@ namespace Game
 					float boost = Mathf.Clamp01(captain.input.stick[0].dir.magnitude - vel.magnitude / pace) / 2f + 1f;
 					DribbleBallKick(ref sticky, 0, boost);
 				}
-				else if (captain.ARPAActive(this) && (owner == null || owner == this || owner.captain != captain))
+				else if (coming || captain.ARPAActive(this) && (owner == null || owner == this || owner.captain != captain))
 					ChaseBall();
 				else
 					InputMoveRun();

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Threading;
 using Lobby;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Game;
 using Input = UnityEngine.Input;
 
@@ -11,7 +12,8 @@ using Input = UnityEngine.Input;
 /// requests as the menu would and prints the status keys as they change, then plays the match.
 /// Arguments: find | invite NAME | accept, then optionally team=TEAM, cancel=SECONDS or
 /// quit=SECONDS (that request is presented so many seconds after the first one), half=SECONDS (the
-/// match's halves), script=PATH (this machine's gamepad, P1).
+/// match's halves), script=PATH (this machine's gamepad, P1), local (a local match is played while
+/// matchmaking goes on).
 /// </summary>
 public static class Netplay
 {
@@ -33,6 +35,7 @@ public static class Netplay
 			if (a.StartsWith("script=")) Input.LoadScript(value);
 		}
 		bool pad = Array.Exists(args, a => a.StartsWith("script="));
+		bool local = Array.IndexOf(args, "local") > 1;
 		MatchScene.Register();
 		if (mode == "invite") LobbyService.friendToInvite = args.Length > 2 ? args[2] : null;
 
@@ -41,8 +44,9 @@ public static class Netplay
 		EngineLoop.Frame();
 		Matchmaking.PresentRequest(new Matchmaking.Requests.Startup());
 
-		string shown = null;
-		bool infoShown = false;
+		string shown = null, hudShown = null;
+		bool infoShown = false, rated = false, localOver = false;
+		Referee localReferee = null;
 		int printed = -1;
 		DateTime start = DateTime.UtcNow;
 		for (;;)
@@ -54,12 +58,37 @@ public static class Netplay
 			if (line != shown) Console.WriteLine(t.ToString("0.00").PadLeft(6) + "s  " + line);
 			shown = line;
 
-			if (request == null && Matchmaking.status == Matchmaking.Status.Available && (mode != "accept" || Matching.receivedInvitation))
+			// The online menu checks the rating status once the leaderboard lookup has answered.
+			if (!rated && RankManager.Initialized)
+			{
+				rated = true;
+				bool reset = RankManager.CheckRatingStatus();
+				Console.WriteLine("rating " + RankManager.OwnRanking + (reset ? " (reset for the new week)" : ""));
+			}
+			if (rated && request == null && Matchmaking.status == Matchmaking.Status.Available && (mode != "accept" || Matching.receivedInvitation))
 			{
 				request = mode == "accept" ? new Matchmaking.Requests.AcceptInvitation() : mode == "invite" ? new Matchmaking.Requests.InviteFriend() : new Matchmaking.Requests.FindMatch();
 				Console.WriteLine("present " + request.GetType().Name);
 				Matchmaking.PresentRequest(request);
 				requestTime = t;
+			}
+			if (local && localReferee == null && rated && Matchmaking.status == Matchmaking.Status.Available)
+			{
+				Configuration.matchmaking = true;
+				Configuration.homeHuman = pad;
+				SceneManager.LoadScene("Match");
+				EngineLoop.Frame();
+				localReferee = Referee._;
+			}
+			if (Configuration.matchmaking && GameHUD._ != null && GameHUD._.matchMakingStatus.text != hudShown)
+			{
+				hudShown = GameHUD._.matchMakingStatus.text;
+				Console.WriteLine(t.ToString("0.00").PadLeft(6) + "s  local match HUD: " + hudShown);
+			}
+			if (localReferee != null && localReferee.matchOver && !localOver)
+			{
+				localOver = true;
+				Console.WriteLine(t.ToString("0.00").PadLeft(6) + "s  local match over at frame " + Frame.frameCount + (Matching.receivedInvitation ? ": invitation received" : ""));
 			}
 			if (request != null && stop != null && stopAfter >= 0 && t > requestTime + stopAfter)
 			{
@@ -82,7 +111,7 @@ public static class Netplay
 				infoShown = true;
 				Console.WriteLine("prematch info exchanged: " + NetManager.myOnlineID + " (" + RankManager.OwnRanking + ") vs " + NetManager.opponentOnlineID + " (" + RankManager.OpponentRanking + "); home " + DataManager.homeTeam + ", away " + DataManager.awayTeam + "; seed " + Matchmaking._.matchSeed + (Matching.isHost ? "; hosting" : "; guest"));
 			}
-			if (Matchmaking.status == Matchmaking.Status.InMatch && Referee._ != null)
+			if (Matchmaking.status == Matchmaking.Status.InMatch && Referee._ != null && Referee._ != localReferee)
 			{
 				if (Frame.frameCount % printEvery == 0 && Frame.frameCount != printed)
 				{

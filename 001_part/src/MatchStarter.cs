@@ -9,6 +9,7 @@ public static class MatchStarter {
 	/// </summary>
 	public static void StartNetplay( bool isHost, string hostIp, int seed ) {
 		Configuration.netPlay = true;
+		Configuration.matchmaking = false;
 		Configuration.isHost = isHost;
 		Configuration.homeHuman = Configuration.awayHuman = true;
 		Platform.SetSeed( seed );

@@ -6,7 +6,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Lobby;
+using Steamworks;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class OnlineTests : IDisposable
@@ -20,7 +22,7 @@ public class OnlineTests : IDisposable
 
 	public void Dispose()
 	{
-		Configuration.netPlay = Configuration.isHost = Configuration.homeHuman = Configuration.awayHuman = false;
+		Configuration.netPlay = Configuration.isHost = Configuration.homeHuman = Configuration.awayHuman = Configuration.matchmaking = false;
 		ProjectGlobals.Input.inputIgnored = false;
 		EngineLoop.Reset();
 	}
@@ -94,7 +96,11 @@ public class OnlineTests : IDisposable
 		DataManager.netplayTeam = TeamID.Brazil;
 		var find = new Matchmaking.Requests.FindMatch();
 		Matchmaking.PresentRequest(find);
-		Assert.True(RunUntil(() => Matching.inSession));
+		Configuration.matchmaking = true;
+		SceneManager.LoadScene("Match");
+		Global local = Global._;
+		Assert.True(RunUntil(() => GameHUD._.matchMakingStatus.text == "Waiting for an opponent"));
+		Assert.True(Matching.inSession);
 		ulong id = Matching.currentSession.id;
 		Assert.Equal(LobbyService.JoinResult.Joined, LobbyService.Join(id, 99, "Guest", 1));
 		Assert.True(RunUntil(() => status == Matchmaking.Status.PrepingMatch));
@@ -117,12 +123,28 @@ public class OnlineTests : IDisposable
 
 		Assert.True(RunUntil(() => find.done));
 		Assert.Equal(Matchmaking.Status.InMatch, status);
-		Assert.True(Configuration.netPlay && Configuration.isHost && Global._ != null);
+		Assert.True(Configuration.netPlay && Configuration.isHost && Global._ != null && Global._ != local);
+		Assert.False(Configuration.matchmaking);
 		Assert.False(ProjectGlobals.Input.inputIgnored);
 		var quit = new Matchmaking.Requests.QuitMatch();
 		Matchmaking.PresentRequest(quit);
 		Assert.True(RunUntil(() => quit.done && status == Matchmaking.Status.Available));
 		Assert.False(Matching.inSession);
+	}
+
+	[Fact]
+	public void AnInvitationQuitsTheLocalMatchPlayedWhileMatchmaking()
+	{
+		StartUp();
+		Configuration.matchmaking = true;
+		SceneManager.LoadScene("Match");
+		RunUntil(() => false, 0.2);
+		Assert.False(Game.Referee._.matchOver);
+		LobbyService.friendToInvite = SteamFriends.GetPersonaName();
+		Assert.True(LobbyService.InviteDialog(LobbyService.Create(98, "Inviter", false, 1).Id));
+		Assert.True(RunUntil(() => Game.Referee._.matchOver));
+		Assert.True(Matching.receivedInvitation);
+		Assert.True(Global._ == null);
 	}
 
 	[Fact]

@@ -5,7 +5,6 @@ namespace Steamworks
     {
         static bool running;
 
-
         public static bool Init()
         {
             running = true;

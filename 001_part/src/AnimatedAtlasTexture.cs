@@ -109,6 +109,9 @@ public class AnimatedAtlasTexture : ProcBehaviour {
             renderer.sharedMaterial = m_materialInstance;
             m_hasMaterialInstance = true;
         } else {
+            if (m_hasMaterialInstance)
+                Destroy(m_materialInstance);
+            m_hasMaterialInstance = false;
             renderer.sharedMaterial = newMaterial;
         }
 

@@ -72,11 +72,12 @@ public class LeaderboardData
     }
 
     /// <summary>
-    /// Drops the single listener and destroys the Sprite this object created.
+    /// Drops the listeners and destroys the Sprite and Texture2D this object created.
     /// </summary>
     public void Clear()
     {
         onAvatarLoaded = null;
+        rankedPlayer.AvatarUrlUpdated -= UpdateAvatar;
         if (avatarLoader != null)
         {
             coroutineHolder.StopCoroutine(avatarLoader);
@@ -84,7 +85,10 @@ public class LeaderboardData
         }
         coroutineHolder = null;
         if (avatar != null)
+        {
+            GameObject.Destroy(avatar.texture);
             GameObject.Destroy(avatar);
+        }
         avatarLoaded = false;
     }
 
@@ -177,7 +181,10 @@ public class LeaderboardItem : ScrollingListItem<LeaderboardData>
         }
         // A loaded avatar is kept across selection changes; only the placeholder swaps.
         if (data == null || !data.avatarLoaded)
+        {
             avatar.sprite = selected ? phAvatarSelected : phAvatar;
+            avatar.transform.localScale = Vector3.one;
+        }
     }
 
     public override void OnSelected()
@@ -192,6 +199,8 @@ public class LeaderboardItem : ScrollingListItem<LeaderboardData>
 
     public override void Set(LeaderboardData rankData)
     {
+        if (data != null)
+            data.onAvatarLoaded -= UpdateAvatar;
         data = rankData;
         // Shows the cached avatar at once, or registers as the single listener and replaces any
         // earlier row.

@@ -125,6 +125,10 @@ public class NetInputSharing : MonoBehaviour
 					long rCurTime = DateTime.Now.Ticks;
 					long rFrameDelta      = rCurTime - _framesTiming[rPacketID];
 					_pingAverage.Next(rFrameDelta / (float)TimeSpan.TicksPerMillisecond);
+					// Each ID is timed once; it goes with the older ones the client never echoed.
+					foreach (int id in new List<int>(_framesTiming.Keys))
+						if (id <= rPacketID)
+							_framesTiming.Remove(id);
 				}
 			}
 			else

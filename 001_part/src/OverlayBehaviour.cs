@@ -28,11 +28,11 @@ public class OverlayBehaviour : MonoBehaviour
 
     void SetVisibility(float alpha, bool instant)
     {
-        // Without a CanvasGroup there is no alpha to drive, so the object is deactivated on both
-        // Show and Hide. shown is still updated.
+        // Without a CanvasGroup there is no alpha to drive, so Show activates the object and Hide
+        // deactivates it.
         if(canvasGroup == null)
         {
-            gameObject.SetActive(false);
+            gameObject.SetActive(alpha > 0f);
             return;
         }
         if (instant)

@@ -92,7 +92,6 @@ public class PlayerListItem : MonoBehaviour
         kitNumber.text = playerData.kitNumber.ToString();
 
         subMarker.alpha = isSubstitute ? 1f : 0f;
-        subMarker.alpha = 0f;
         injuredMarker.alpha = isInjured ? 1f : 0f;
 
         if (posOnPitch != null)

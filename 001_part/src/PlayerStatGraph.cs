@@ -24,6 +24,7 @@ public class PlayerStatGraph : MonoBehaviour
         //Delete existing clones
         for (int i = 0; i < transform.childCount; ++i)
             Destroy(transform.GetChild(i).gameObject);
+        m_bars.Clear();
 
         // A negative inspector count is used as its absolute value.
         barsCount = Mathf.Abs(barsCount);

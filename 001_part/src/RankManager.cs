@@ -192,7 +192,7 @@ public static class RankManager
         localTime.Clear ();
         localStatus.Clear ();
 
-        string[] tokens = s.Split ('\n');
+        string[] tokens = s.Split (new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
         // A file without the exact header leaves all three dictionaries empty.
         if (tokens [0] != magic) {

@@ -61,9 +61,13 @@ public class SaveIcon : MonoBehaviour
     {
         if (canvasGroup == null)
             canvasGroup = GetComponent<CanvasGroup>();
-        // Only the first Show fades in and activates the object. Later calls just raise the count.
+        // Only the first Show fades in and activates the object, replacing a fade-out still running.
+        // Later calls just raise the count.
         if (showCounter <= 0)
+        {
+            LeanTween.cancel(gameObject);
             LeanTween.alphaCanvas(canvasGroup, 1f, fadeDuration).setEase(LeanTweenType.easeOutSine).setOnStart(() => { spinningBall.Play(); spinningCircle.Play(); gameObject.SetActive(true); });
+        }
         showCounter++;
     }
 

@@ -212,6 +212,17 @@ public class OnlineTests : IDisposable
 		Assert.True(RunUntil(() => TurnBasedInputChannel.remotePlayer.inputs.Count >= 3));
 		RunUntil(() => false, 0.1);
 		Assert.Equal(new[] { 1, 2, 3 }, TurnBasedInputChannel.remotePlayer.inputs.ConvertAll(s => s.Buttons));
+
+		// The host times each packet once, however often the guest echoes its ID.
+		byte[] echo = Frames(0);
+		BitConverter.GetBytes(5).CopyTo(echo, 0);
+		int before = NetInputSharing.ping;
+		guest.Send(NetworkMessageType.SynchronizedInput, echo, 0, echo.Length, false);
+		Assert.True(RunUntil(() => NetInputSharing.ping != before, 2));
+		int ping = NetInputSharing.ping;
+		guest.Send(NetworkMessageType.SynchronizedInput, echo, 0, echo.Length, false);
+		RunUntil(() => false, 0.3);
+		Assert.Equal(ping, NetInputSharing.ping);
 	}
 
 	[Fact]

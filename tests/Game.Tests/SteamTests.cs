@@ -113,6 +113,10 @@ public class SteamTests
 		User(Alice, "Alice");
 		Assert.Equal(1300, RankManager.OwnRanking);
 
+		File.WriteAllText(file, File.ReadAllText(file).Replace("\n", "\r\n"));
+		Restart();
+		Assert.Equal(1300, RankManager.OwnRanking);
+
 		string[] lines = File.ReadAllLines(file);
 		lines[0] = "WRONG" + lines[0];
 		File.WriteAllLines(file, lines);
@@ -157,6 +161,14 @@ public class SteamTests
 		Assert.Equal(("0002", "Bob", "1020"), (rows[1].rank.text, rows[1].player.text, rows[1].score.text));
 		Assert.True(rows[0].selected && !rows[1].selected);
 		Assert.Equal(Color.white, rows[0].rank.color);
+
+		// A row set to another entry while its first entry's avatar loads shows the new entry's only.
+		LeaderboardData bob = rows[1].data;
+		rows[1].Set(rows[0].data);
+		EngineLoop.Frame();
+		Assert.Same(rows[0].data.avatar, rows[1].avatar.sprite);
+		rows[1].Set(bob);
+		rows[0].Set(rows[0].data);
 
 		EngineLoop.Frame();
 		foreach (LeaderboardItem r in rows)

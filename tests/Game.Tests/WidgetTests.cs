@@ -192,6 +192,7 @@ public class WidgetTests
 		Assert.Equal(a.fullName, left.playerName.text);
 		Assert.Equal("1", pos.numberLabel.text);
 		Assert.True(left.isOnPitch);
+		Assert.Equal((0f, 1f), (left.subMarker.alpha, right.subMarker.alpha));
 
 		PlayerListItem.Switch(left, right);
 		Assert.Equal(b.fullName, left.playerName.text);
@@ -234,6 +235,14 @@ public class WidgetTests
 			Assert.Equal(Color.white, bars[i].bar.color);
 		}
 		Assert.Equal(data.fullName, graph.playerLabel.playerName.text);
+
+		// A copy of a built graph, as from a prefab, rebuilds its bars and fills the new ones.
+		var copy = Object.Instantiate(graph);
+		EngineLoop.Frame();
+		copy.SetForPlayer(data, false);
+		bars = copy.GetComponentsInChildren<PlayerStatBar>(true);
+		Assert.Equal(6, bars.Length);
+		Assert.Equal(data.stats[5].title, bars[5].name);
 	}
 
 	[Fact]
@@ -289,6 +298,16 @@ public class WidgetTests
 		Frames(30);
 		Assert.Equal(0f, icon.canvasGroup.alpha);
 		Assert.False(go.activeSelf);
+
+		// A Show during the fade-out of the last Hide fades back in and stays.
+		SaveIcon.Show();
+		Frames(30);
+		SaveIcon.Hide();
+		Frames(5);
+		SaveIcon.Show();
+		Frames(30);
+		Assert.True(go.activeSelf);
+		Assert.Equal(1f, icon.canvasGroup.alpha);
 	}
 
 	[Fact]
@@ -306,6 +325,11 @@ public class WidgetTests
 		Frames(15);
 		Assert.Equal(1f, overlay.canvasGroup.alpha);
 		Assert.True(overlay.shown);
+
+		var bare = Add<OverlayBehaviour>("Bare");
+		Assert.False(bare.gameObject.activeSelf);
+		bare.Show();
+		Assert.True(bare.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -387,6 +411,15 @@ public class WidgetTests
 		atlas.Play(1);
 		Assert.Equal(new[] { 0f, 0.25f, 0.5f, 0.75f }, Columns(xs => renderer.enabled));
 		Assert.False(renderer.enabled);
+
+		// Back to a shared material: the copy is freed and the shared one outlives the object.
+		Material instance = atlas.material, shared = new Material(Shader.Find("Unlit/Texture"));
+		atlas.ChangeMaterial(shared);
+		Assert.Same(shared, atlas.material);
+		Object.Destroy(go);
+		EngineLoop.Frame();
+		Assert.True(instance == null);
+		Assert.False(shared == null);
 	}
 
 	[Fact]

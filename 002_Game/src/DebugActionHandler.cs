@@ -3,21 +3,24 @@ using UnityEngine;
 public class DebugActionHandler : MonoBehaviour
 {
 	/// <summary>
-	/// Shared by every input checked this frame.
+	/// Whether any input held the debug sequence on the last frame checked.
 	/// </summary>
 	bool			justSwitched;
 	
 	public void Update ()
 	{
+		bool triggers = false;
 		if (MenuMaster._ != null) {
 			foreach (MenuInput input in UInput._.menuInputs) {
-				CheckAndPerform(input != null && input.CheckDebugSequence());
+				triggers |= input != null && input.CheckDebugSequence();
 			}
+			CheckAndPerform(triggers);
 		} else if (Global._ != null) {
 			for (int i = 0; i < Game.Input.controllers.Count; i ++) {
 				Game.Input input = Game.Input.controllers[i];
-				CheckAndPerform(input != null && input.CheckDebugSequence());
+				triggers |= input != null && input.CheckDebugSequence();
 			}
+			CheckAndPerform(triggers);
 		}
 	}
 	

@@ -41,6 +41,13 @@ public class HudTests
 		Assert.Equal("INJURY TIME", hud.injuryTime.text);
 		Assert.True(hud.injuryTime.gameObject.activeInHierarchy);
 		Assert.False(hud.clockMinutes.gameObject.activeInHierarchy);
+
+		Clock._.StoppageEnd();
+		for (int i = 0; i < 120 && !Clock._.timeUp; i++)
+			Frames(1);
+		Assert.False(Clock._.HasStoppedFor(1));
+		Frames(61);
+		Assert.True(Clock._.HasStoppedFor(1));
 	}
 
 	[Fact]

@@ -56,6 +56,13 @@ public class PlayerTests
 		Assert.NotSame(pass.aiOwner, pass.aiPassReceiver);
 		Assert.Same(home, pass.aiPassReceiver.captain);
 		Until(() => Referee._.lastTouch == pass.aiPassReceiver, pass.aiPassTime + 2f);
+
+		// The keeper finds a pass to an outfield team-mate as well.
+		Player keeper = home.team[0];
+		PlaceBall(keeper.pos + Vector3.forward);
+		foreach (object step in AIActionLogic._PassSearch_(keeper, 3f, 20f, 0, 32)) { }
+		Assert.True(AIActionLogic.passSearchState.found >= 0);
+		Assert.NotEqual(0, AIActionLogic.passSearchState.friend.spot);
 	}
 
 	[Fact]

@@ -170,7 +170,7 @@ namespace Game {
 				ps.friend = player.captain.GetNextPlayer( null );
 				while ( ps.friend != null ) {
 					sanity ++;
-					if ( ps.friend == player || player.spot == 0 ) {
+					if ( ps.friend == player || ps.friend.spot == 0 ) {
 						ps.friend = player.captain.GetNextPlayer( ps.friend );
 						continue;
 					}

@@ -43,6 +43,7 @@ public class Clock : ProcThread {
 	public bool     infinite { get; private set; }
 
 	int             m_initialTime;
+	float           m_timeUpAt;
 
 	public void     ForceTime( int seconds ) { time = seconds; stoppageTime = 0f; }
 	public void     HaltClock() { paused = true; }
@@ -78,6 +79,7 @@ public class Clock : ProcThread {
 				if ( time <= -stoppageTime )
 				{
 					timeUp = true;	
+					m_timeUpAt = Platform.gameTime;
 					SendMessage( Referee._, new TimeUp() );
 				}
 			}
@@ -119,8 +121,8 @@ public class Clock : ProcThread {
 
 	public bool HasStoppedFor( int seconds )
 	{
-		// With 30s of stoppage, HasStoppedFor(5) is true once time <= -35.
-		return timeUp && time <= -stoppageTime - seconds;
+		// The clock stands still once time is up, so this counts game time from that moment.
+		return timeUp && Platform.gameTime - m_timeUpAt >= seconds;
 	}
 }
 

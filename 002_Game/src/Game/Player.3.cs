@@ -222,11 +222,11 @@ namespace Game
 						vel = new Vector3(speed * 2, 0, 0);
 						// The AI strafe is limited to a third of the goal half-width.
 						float clampX = Mathf.Clamp(pos.x, -Tunables.goalHalfWidth/3, Tunables.goalHalfWidth/3);
-						pos = new Vector3(clampX, pos.y, pos.z);
 						if (pos.x != clampX)
 						{
 							vel = Vector3.zero;
 						}
+						pos = new Vector3(clampX, pos.y, pos.z);
 
 						// On about 10% of frames a new random feint offset is picked, up to half
 						// the goal half-width, so the keeper does not sit exactly on the aim.

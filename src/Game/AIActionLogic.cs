@@ -176,10 +176,10 @@ namespace Game {
 					}
 					float friendTime;
 					{
-						Vector3 i3Pos = passTarget - ps.friend.pos;
+						Vector3 toTarget = passTarget - ps.friend.pos;
 						// Time for this teammate to reach the target: 20 units at pace 5 with
 						// factor 0.8 takes 5.
-						friendTime = i3Pos.magnitude/(ps.friend.pace*friendSpeedFactor);
+						friendTime = toTarget.magnitude/(ps.friend.pace*friendSpeedFactor);
 					}
 					// Aimed from the ball, not the player. passDistance 20 over passTime 2 gives
 					// speed 10.
@@ -248,8 +248,8 @@ namespace Game {
 				// Step length is speed times time to next touch, for example 6 × 0.5 = 3.
 				Vector3 nextContactPosition = player.pos + mySpeed * myTime * Vector3x.FromUnitAngle( result+targetAngle );
 				if ( !Master.WithinPitchBounds( nextContactPosition, 3 ) ) {
-					Vector3 grotb = nextContactPosition-player.pos;
-					if ( grotb.z > 0 != player.captain.playUpwards ) {
+					Vector3 step = nextContactPosition-player.pos;
+					if ( step.z > 0 != player.captain.playUpwards ) {
 						continue; // Backwards is always bad
 					}
 					// Out of bounds is only accepted when it crosses the target line inside the goal

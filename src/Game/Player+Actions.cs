@@ -323,9 +323,8 @@ namespace Game
             }
             yield return _RunToBall_();
             var passV = (receiver.pos - pos);
-            // Pass duration is distance / angularVelocitySlowsownFactor. For example, 10 units
-            // with a factor of 20 gives 0.5 s.
-            var speed = angularVelocitySlowsownFactor;
+            // Pass duration is distance / speed. For example, 10 units take 0.67 s.
+            var speed = 15f;
             Referee._.SetLastTouch(this, true, true);
             Ball._.ShootBall(receiver.pos, passV.magnitude / speed, Vector3.zero);
 
@@ -608,7 +607,7 @@ namespace Game
             var exclusionRadius = 9.144f;
 
             var target = GetPositionOutsideCircle(captain.GetTacticalPosition(this), kickPos, exclusionRadius, 0.5f);
-            target = ModifyPositionOffisdeMitigation(target);
+            target = ModifyPositionOffsideMitigation(target);
             yield return _TrackToPosition_(() =>
             {
                 // The target is recomputed only on frames where frameCount % 20 equals spot.
@@ -616,7 +615,7 @@ namespace Game
                 if (Frame.frameCount % 20 == spot)
                 {
                     target = GetPositionOutsideCircle(captain.GetTacticalPosition(this), kickPos, exclusionRadius, 0.5f);
-                    target = ModifyPositionOffisdeMitigation(target);
+                    target = ModifyPositionOffsideMitigation(target);
                 }
                 return target;
             });
@@ -917,7 +916,7 @@ namespace Game
             InputMoveRun(pace * 0.25f);
         }
 
-        private static bool nj(ProcMessage m)
+        private static bool ConsumeMessage(ProcMessage m)
         {
             return true;
         }

@@ -19,8 +19,8 @@ public partial class Player : Entity
 	/// </summary>
 	private float DribbleBallKick(ref bool previousSticky, int forceSticky = 0, float boost = 1f)
 	{
-		var heachDelta = (Ball.@_.pos - pos).ZeroY();
-		var headDistance = heachDelta.magnitude;
+		var ballDelta = (Ball.@_.pos - pos).ZeroY();
+		var ballDist = ballDelta.magnitude;
 		
 		Vector3 forward;
 		float fwDist;
@@ -36,10 +36,10 @@ public partial class Player : Entity
 			fwDist = Tunables.@_.dribbling.magnetForwardDistance;
 		}
 		
-		var dir = heachDelta/headDistance;
+		var dir = ballDelta/ballDist;
 		var side = forward.Rot90();
 		
-		var sideDistance = Vector3.Dot(heachDelta, side);
+		var sideDistance = Vector3.Dot(ballDelta, side);
 		// Scales the forward offset with speed, reaching full offset at 10. At speed 5 the target
 		// sits half of fwDist ahead; when still, it sits under the player.
 		var vs = Mathf.Clamp01(vel.magnitude/10f);
@@ -65,7 +65,7 @@ public partial class Player : Entity
 				Ball.@_.angularPhysics.angularVelocity *= Tunables.@_.dribbling.stickySpinDamping;
 				
 				previousSticky = true;
-				return headDistance;
+				return ballDist;
 			}
 		}
 		// Reached only on the first non-sticky call after sticky ones, because previousSticky is
@@ -103,7 +103,7 @@ public partial class Player : Entity
 		
 		previousSticky = false;
 
-		return headDistance;
+		return ballDist;
 	}
 
 	/// <summary>
@@ -1000,7 +1000,7 @@ public partial class Player : Entity
 	/// Clamps target.z so it goes no deeper than the deepest opponent, skipping spot 0. The line
 	/// starts at z = 0, so it never lies on the far side of z = 0.
 	/// </summary>
-	private Vector3 ModifyPositionOffisdeMitigation(Vector3 target)
+	private Vector3 ModifyPositionOffsideMitigation(Vector3 target)
 	{
 		if (Captain.away.noPlayers == false)
 		{
@@ -1082,7 +1082,7 @@ public partial class Player : Entity
 				if ((Frame.frameCount+11)%22==spot)
 				{
 					target = captain.GetTacticalPosition(this);
-					target = ModifyPositionOffisdeMitigation(target);
+					target = ModifyPositionOffsideMitigation(target);
 				}
 
 				if (Frame.frameCount%22 != spot)
@@ -1099,7 +1099,7 @@ public partial class Player : Entity
 
 	public void RunToTacticalPosition(Vector3 target)
 	{
-		var modified = ModifyPositionOffisdeMitigation(target);
+		var modified = ModifyPositionOffsideMitigation(target);
 		var target2 = GetAvoidanceTargetPos(modified);
 
 		// The speed factor uses the unmodified target: 0.2 at the target, rising to full pace from
@@ -1171,7 +1171,7 @@ public partial class Player : Entity
 		var target = captain.GetTacticalPosition(this);
 		// Only this first target is clamped for offside. The refreshes every 20 frames below are
 		// not passed through the clamp.
-		target = ModifyPositionOffisdeMitigation(target);
+		target = ModifyPositionOffsideMitigation(target);
 
 		yield return _TrackToPosition_(() =>
 		{

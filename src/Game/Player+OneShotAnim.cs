@@ -64,7 +64,7 @@ public partial class Player : Entity {
 		/// picks. Only X and Z move animStartPos. For example, with a half width of 20 and a
 		/// desired x of 22, animStartPos.x shifts by -2.
 		/// </summary>
-		void ShiftToKeepCPWithPentlayArea()
+		void ShiftToKeepCPWithinPenaltyArea()
 		{
 			float addHalf = 0f;
 
@@ -132,7 +132,7 @@ public partial class Player : Entity {
 			while (Loop())
 			{
 				if (constrainBallToPenaltyArea)
-					ShiftToKeepCPWithPentlayArea();
+					ShiftToKeepCPWithinPenaltyArea();
 
 				player.pos = ( animStartPos + player.playerPlatform.GetCalibratedAnimOffset() ).Round( 1000f );
 
@@ -174,7 +174,7 @@ public partial class Player : Entity {
 				while (Loop())
 				{
 					if (constrainBallToPenaltyArea)
-						ShiftToKeepCPWithPentlayArea();
+						ShiftToKeepCPWithinPenaltyArea();
 
 					player.pos = ( animStartPos + player.playerPlatform.GetCalibratedAnimOffset() ).Round( 1000f );
 					Vector3 pp = animStartPos + player.playerPlatform.GetCalibratedAnimOffset();
@@ -210,7 +210,7 @@ public partial class Player : Entity {
 			while (Loop())
 			{
 				if (constrainBallToPenaltyArea)
-					ShiftToKeepCPWithPentlayArea();
+					ShiftToKeepCPWithinPenaltyArea();
 
 				player.pos = ( animStartPos + player.playerPlatform.GetCalibratedAnimOffset() ).Round( 1000f );
 

@@ -10,7 +10,7 @@ namespace Game
         public bool constrainToPitch = true;
         public float pace = Tunables.instance.player.speedFactor;
         public bool inPlay = true;
-        const float angularVelocitySlowsownFactor = 15;
+        const float angularVelocitySlowdownFactor = 15;
         public MovingAverage_fixed angularVelocityAverage = Tunables.instance.player.angularVelocityAverage.Clone ();
 
 
@@ -28,7 +28,7 @@ namespace Game
         public bool joyLock;
         public bool joyBlock;
 
-        public Vector3 joystickerinterceptPosition;
+        public Vector3 joystickerInterceptPosition;
         public float joystickerInterceptDot;
 
         float aiSpeed;
@@ -450,7 +450,7 @@ namespace Game
             }
         }
 
-        float lastBallDelfection = 0;
+        float lastBallDeflection = 0;
         Vector3 vel_;
 
         void AngularVelocityUpdate ()
@@ -462,7 +462,7 @@ namespace Game
                 // The frame-to-frame heading change is wrapped, scaled by 180 and divided by 15,
                 // then clamped to 0..1. Example: a change of 0.05 gives 9 / 15 = 0.6, and any
                 // scaled change of 15 or more saturates at 1.
-                angularVelocityAverage.Next ( Mathf.Clamp01 ( Mathf.Abs ( MathsX.UnitAngleReset ( direction_UnitAngle - direction_UnitAngle_ ) * 180f ) / angularVelocitySlowsownFactor ) );
+                angularVelocityAverage.Next ( Mathf.Clamp01 ( Mathf.Abs ( MathsX.UnitAngleReset ( direction_UnitAngle - direction_UnitAngle_ ) * 180f ) / angularVelocitySlowdownFactor ) );
             } else {
                 angularVelocityAverage.Next ( 0 );
             }

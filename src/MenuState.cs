@@ -18,7 +18,7 @@ public class MenuState
 
     public override string ToString()
     {
-        string[] rip =
+        string[] fields =
         {
             from.ToString(),
             transitionFrom.ToString(),
@@ -26,7 +26,7 @@ public class MenuState
         };
 
         // screenState must not contain '|', because Parse keeps only the third field.
-        return string.Join("|", rip);
+        return string.Join("|", fields);
     }
 
     /// <summary>
@@ -35,17 +35,17 @@ public class MenuState
     /// </summary>
     public static MenuState Parse(string serialized)
     {
-        string[] thingies = serialized.Split('|');
+        string[] fields = serialized.Split('|');
 
         ScreenID screenFrom = ScreenID.None;
         ScreenTransition transitionFrom = ScreenTransition.None;
         string state = string.Empty;
 
-        if (thingies.Length >= 3)
+        if (fields.Length >= 3)
         {
-            screenFrom = (ScreenID)System.Enum.Parse(typeof(ScreenID), thingies[0]);
-            transitionFrom = (ScreenTransition)System.Enum.Parse(typeof(ScreenTransition), thingies[1]);
-            state = thingies[2];
+            screenFrom = (ScreenID)System.Enum.Parse(typeof(ScreenID), fields[0]);
+            transitionFrom = (ScreenTransition)System.Enum.Parse(typeof(ScreenTransition), fields[1]);
+            state = fields[2];
         }
 
         return new MenuState(screenFrom, transitionFrom, state);

@@ -59,11 +59,11 @@ public static class RankManager
         // since we would like our week to start on Monday 00:00:00 instead of Sunday
         long mondaySubtractionTicks = ((((int) dt2.DayOfWeek) - 1)*24*60*60 + (int) dt2.TimeOfDay.TotalSeconds) * TimeSpan.TicksPerSecond;
         
-        DateTime dt3 = new DateTime (dt2.Ticks - mondaySubtractionTicks);
+        DateTime weekStart = new DateTime (dt2.Ticks - mondaySubtractionTicks);
 
-        Debug.Log ($"$$$$ ---- {dt1} ---- {dt2} ---- {dt3}");
+        Debug.Log ($"$$$$ ---- {dt1} ---- {dt2} ---- {weekStart}");
 
-        return (dt1.Ticks < dt3.Ticks);
+        return (dt1.Ticks < weekStart.Ticks);
 
     }
 
@@ -184,9 +184,9 @@ public static class RankManager
     {
         int phase = 0;
         CSteamID scratchKey = new CSteamID ();
-        int scratchValue = 0;
-        int scratchValue2 = 0;
-        int scratchValue3 = 0;
+        int scratchRating = 0;
+        int scratchStatus = 0;
+        int scratchTime = 0;
 
         localRatings.Clear ();
         localTime.Clear ();
@@ -210,21 +210,21 @@ public static class RankManager
                     scratchKey = new CSteamID (UInt64.Parse (token));
                     break;
                 case 1:
-                    scratchValue = int.Parse (token);
+                    scratchRating = int.Parse (token);
                     break;
                 case 2:
-                    scratchValue3 = int.Parse (token);
+                    scratchTime = int.Parse (token);
                     break;
                 case 3:
-                    scratchValue2 = int.Parse (token);
+                    scratchStatus = int.Parse (token);
                     break;
                     
             }
             phase = (phase + 1) % 4;
             if (phase == 0) {
-                localRatings[scratchKey] = scratchValue;
-                localTime[scratchKey] = scratchValue3;
-                localStatus[scratchKey] = scratchValue2;
+                localRatings[scratchKey] = scratchRating;
+                localTime[scratchKey] = scratchTime;
+                localStatus[scratchKey] = scratchStatus;
                 Debug.Log("$$$$ <" + scratchKey.ToString() + " " + localRatings[scratchKey] + " " + localTime[scratchKey] + " " + localStatus[scratchKey]);
             }
         }

@@ -156,12 +156,12 @@ namespace Game {
 			// frames; with start 0 and end 32 it pauses before indices 1, 9, 17 and 25.
 			for ( int o = ps.start; o <= ps.end; o ++ ) {
 				if ( o != ps.start && (throttle++%8)==0 ) {yield return null;}
-				float result = AIActionLogic.sortedDirs[o];
-				result *= reverse;
+				float offset = AIActionLogic.sortedDirs[o];
+				offset *= reverse;
 				// Set before any test so that progress is visible while paused. It is reset to -1
 				// if nothing passes.
 				ps.found = o;
-				Vector3 passVector = Vector3x.FromUnitAngle( result+targetAngle );
+				Vector3 passVector = Vector3x.FromUnitAngle( offset+targetAngle );
 				Vector3 passTarget = passVector * ps.passDistance + player.pos;
 				if ( !Master.WithinPitchBounds( passTarget, 1 ) ) {
 					continue;
@@ -187,7 +187,7 @@ namespace Game {
 					if ( friendTime < ps.passTime - Tunables.passSearchMargin*0 ) {
 						bool pass = CheckPass( player, fromPos, velPassN, ps.passTime );
 						if ( pass ) {
-							ps.outdir = result+targetAngle;
+							ps.outdir = offset+targetAngle;
 							yield break;
 						}
 					}
@@ -213,8 +213,8 @@ namespace Game {
 				}
 				float dist = targetDir.magnitude;
 				float aiTime = dist/speed;
-				Vector3 oppGrid = po.pos-nextContactPosition;
-				float oppTime = oppGrid.magnitude/(po.pace);
+				Vector3 oppOffset = po.pos-nextContactPosition;
+				float oppTime = oppOffset.magnitude/(po.pace);
 				// A step of 3 at speed 6 takes 0.5; with margin 0.2 an opponent 4 away at pace 5
 				// (time 0.8) does not block it.
 				if ( aiTime + margin > oppTime ) {
@@ -242,11 +242,11 @@ namespace Game {
 			int throttle = 0;
 			for ( int o = start; o <= end; o ++ ) {
 				if ( o != ds.start && (throttle++%8)==0 ) {yield return null;}
-				float result = AIActionLogic.sortedDirs[o];
-				result *= reverse;
+				float offset = AIActionLogic.sortedDirs[o];
+				offset *= reverse;
 				ds.found = o;
 				// Step length is speed times time to next touch, for example 6 × 0.5 = 3.
-				Vector3 nextContactPosition = player.pos + mySpeed * myTime * Vector3x.FromUnitAngle( result+targetAngle );
+				Vector3 nextContactPosition = player.pos + mySpeed * myTime * Vector3x.FromUnitAngle( offset+targetAngle );
 				if ( !Master.WithinPitchBounds( nextContactPosition, 3 ) ) {
 					Vector3 step = nextContactPosition-player.pos;
 					if ( step.z > 0 != player.captain.playUpwards ) {
@@ -260,7 +260,7 @@ namespace Game {
 				}
 				bool good = AIActionLogic.CheckDribbleDirection( player, mySpeed, nextContactPosition, margin );
 				if ( good ) {
-					ds.outdir = result+targetAngle;
+					ds.outdir = offset+targetAngle;
 					ds.point = nextContactPosition;
 					yield break;
 				}

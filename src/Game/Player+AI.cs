@@ -231,8 +231,8 @@ namespace Game
 			
 			// Measured from captain.targetGoalPosition; within 25 units the aim is pulled toward
 			// the centre (x scaled by 0.2) and kept low.
-			Vector3 distToOurGoal = pos - captain.targetGoalPosition;
-			if(distToOurGoal.magnitude < 25f) {
+			Vector3 distToTargetGoal = pos - captain.targetGoalPosition;
+			if(distToTargetGoal.magnitude < 25f) {
 				target.x *= 0.2f;
 				target.y = 2f;
 			}
@@ -654,16 +654,16 @@ namespace Game
 			UAnimData.Solution best = UAnimData.SearchThread.@_.bestSolution;
 			
 			// Uses the search's best solution as our arrival time when one exists.
-			float otherInterceptTime = interceptTime;
+			float ownInterceptTime = interceptTime;
 			if(best != null) {
-				otherInterceptTime = UAnimData.SearchThread.@_.bestSolution.ballTimeNow;
+				ownInterceptTime = UAnimData.SearchThread.@_.bestSolution.ballTimeNow;
 			}
 			// Scans opponents from index 1; index 0 is the goalkeeper.
 			Player pl = captain.other.team[1];
 			while(pl != null) {
 				// An opponent within 10 who reaches the ball first, with it between 1.5 and 3
 				// high, is taken as a header threat.
-				if(otherInterceptTime < 0 || pl.interceptTimeXZ < otherInterceptTime) {
+				if(ownInterceptTime < 0 || pl.interceptTimeXZ < ownInterceptTime) {
 					if(pl.ballDistance < 10) {
 						Vector3 bPos = Ball.@_.FuturePosition(pl.interceptTimeXZ);
 						if(bPos.y < 3f || Debugging.DAFy()) {

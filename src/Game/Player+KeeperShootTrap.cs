@@ -214,9 +214,9 @@ namespace Game
 						// Eases aim 3% of the way to the new target each frame, so the keeper
 						// drifts rather than snapping. For example, aim 0 and target 2 gives 0.06.
 						aim += (x - aim) * 0.03f;
-						float direction = aim + movement;
+						float targetX = aim + movement;
 						float actualX = pos.x;
-						float speed = direction - actualX;
+						float speed = targetX - actualX;
 						// Speed is twice the gap between the goal x and the current x. For
 						// example, a goal of 1.0 and pos.x of 0.4 gives vel.x = 1.2.
 						vel = new Vector3(speed * 2, 0, 0);
@@ -651,8 +651,8 @@ namespace Game
 			else
 			{
 				// Capped at 0.5 s with no lower bound, so a stationary player does not pause.
-				float age = Mathf.Min (0.5f, vel.magnitude / 10f);
-				yield return _PauseWait_(age, allowInterruption:false);
+				float pauseTime = Mathf.Min (0.5f, vel.magnitude / 10f);
+				yield return _PauseWait_(pauseTime, allowInterruption:false);
 				interruptable = true;
 			}
 			// An EndJoystickControl received during the shot is acted on only after the pause.
@@ -857,13 +857,13 @@ namespace Game
 			Vector3 displacement = pos - knocker.pos;
 			float dist = displacement.magnitude;
 			if (dist < 1) {
-				Vector3 min;
+				Vector3 pushedPos;
 				// With almost coincident positions the displacement cannot be normalised, so the
 				// push follows the current possessor's facing instead.
 				if (dist > 0.01f) {
-					min = knocker.pos + displacement.normalized * 1.1f;
+					pushedPos = knocker.pos + displacement.normalized * 1.1f;
 				} else {
-					min = pos + Master._.currentPossessor.facing * 1.1f;
+					pushedPos = pos + Master._.currentPossessor.facing * 1.1f;
 				}
 				// If the two players are moving against each other, this player's velocity is
 				// replaced by 40% of the knocker's velocity along the line between them. Otherwise
@@ -881,7 +881,7 @@ namespace Game
 				}
 				// Places the player 1.1 from the knocker so the overlap that triggered the knock
 				// is removed.
-				pos = min;
+				pos = pushedPos;
 			}	
 		}
 

@@ -48,7 +48,7 @@ public partial class Player : Entity
 			Vector3x.Y * Tunables.@_.dribbling.magnetHeight;
 		
 		var dot = Vector3.Dot(dir, forward);
-		var cos = dot<Tunables.@_.dribbling.stickyCosAngle;
+		var outsideStickyAngle = dot<Tunables.@_.dribbling.stickyCosAngle;
 		
 		var inside = true;
 		var resting = false;	
@@ -56,7 +56,7 @@ public partial class Player : Entity
 		
 		// The magnet holds the ball when its bearing is outside the sticky angle from forward,
 		// when the player is slower than stickySpeed, or when forced.
-		if (inside && (cos || resting) || slow || forceSticky > 0)
+		if (inside && (outsideStickyAngle || resting) || slow || forceSticky > 0)
 		{
 			if (forceSticky >= 0)
 			{

@@ -307,20 +307,20 @@ namespace Game
             }
         }
 
-        Vector3 at;
+        Vector3 facingNow;
         public override Vector3 facing 
         {
             get
             {
-                return at;
+                return facingNow;
             }
             set
             {
                 // The cast requires playerPlatform to be a UPlayer. Any other PlayerPlatform
                 // throws InvalidCastException on the first facing write.
-                at = value;
-                at.RoundInPlace ( 1000 );
-                ((UPlayer)this.playerPlatform).facing = at;
+                facingNow = value;
+                facingNow.RoundInPlace ( 1000 );
+                ((UPlayer)this.playerPlatform).facing = facingNow;
             }
         }
 
@@ -837,9 +837,9 @@ namespace Game
             // && binds tighter than ||. This reads as "no intercept, or an intercept that comes
             // after the ball's predicted exit, when an exit is predicted". In either case the
             // keeper heads for the exit point instead of the intercept point.
-            bool interceptOnRight = this.interceptTime < 0 || this.interceptTime > ( Ball.instance.predictedExitBoundsTime - Platform.gameTime ) && Ball.instance.predictedExitBoundsTime > 0;
+            bool headForExit = this.interceptTime < 0 || this.interceptTime > ( Ball.instance.predictedExitBoundsTime - Platform.gameTime ) && Ball.instance.predictedExitBoundsTime > 0;
 
-            Vector3 moveTowards = interceptOnRight
+            Vector3 moveTowards = headForExit
                 ? Ball.instance.predictedExitBounds.ZeroY ()
                 : this.interceptPosition.ZeroY ();
             
@@ -1074,17 +1074,17 @@ namespace Game
                     // The three slots are candidate times. The first non-negative one is taken. If
                     // all three are negative, interceptTime stays negative, which
                     // CompareInterceptTimes treats as unreachable.
-                    float interceptX = interceptResult [ 0 ];
+                    float candidateTime = interceptResult [ 0 ];
 
-                    if ( interceptX < 0 ) {
-                        interceptX = interceptResult [ 1 ];
+                    if ( candidateTime < 0 ) {
+                        candidateTime = interceptResult [ 1 ];
                     }
 
-                    if ( interceptX < 0 ) {
-                        interceptX = interceptResult [ 2 ];
+                    if ( candidateTime < 0 ) {
+                        candidateTime = interceptResult [ 2 ];
                     }
 
-                    this.interceptTimeXZ = this.interceptTime = interceptX;
+                    this.interceptTimeXZ = this.interceptTime = candidateTime;
 
                 }
 

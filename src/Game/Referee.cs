@@ -128,13 +128,13 @@ namespace Game
 				yield return null;
 				if (timeUp)
 					break;
-				Player keeper = Master._.currentPossessor;
+				Player possessor = Master._.currentPossessor;
 				if (Ball._.OffPitch())
 					yield return _BallOut_(from, Ball._.pos);
 				else if (fouler != null)
 					yield return _Foul_(fouler);
-				else if (keeper != null && keeper.spot == 0 && Held())
-					yield return _KeeperHasBall_(keeper);
+				else if (possessor != null && possessor.spot == 0 && Held())
+					yield return _KeeperHasBall_(possessor);
 			}
 			timeUp = false;
 		}

@@ -193,7 +193,7 @@ public class AnimDB
 		}
 		// 16KB of padding after the AnimDB payload
 		for( int i=0; i < (1024*4); ++i )
-			w.Write( (uint)( 0xABCDEF01 ) );
+			w.Write( 0xABCDEF01 );
 	}
 
 	/// <summary>

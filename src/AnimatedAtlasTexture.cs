@@ -35,7 +35,7 @@ public class AnimatedAtlasTexture : ProcBehaviour {
 
     /// <summary> Manually scale the frame, i.e. to enlarge an explosion animation </summary>
     [Space(5)]
-    public Vector2 scale = new Vector3 (1, 1);
+    public Vector2 scale = new Vector2 (1, 1);
 
     /// <summary> Manually offset the texture sheet slice on x and y, i.e. if it's not fully in the center </summary>
     public Vector2 offset = Vector2.zero;

@@ -208,8 +208,7 @@ public class GameFonts : ScriptableObject
 	}
 	public Font GetHUDFont( e_Languages language )
 	{
-		FontAlphabet alphabet = GetAlphabet( language );
-		return GetHUDFont( alphabet );
+		return GetHUDFont( GetAlphabet( language ) );
 	}
 	
 	/// <summary>
@@ -228,8 +227,7 @@ public class GameFonts : ScriptableObject
 	}
 	public Font GetFont( e_Languages language, bool dynamic=false )
 	{
-		FontAlphabet alphabet = GetAlphabet( language );
-		return GetFont( alphabet, dynamic );
+		return GetFont( GetAlphabet( language ), dynamic );
 	}
 	public void SetFont( FontAlphabet alphabet, Font f, bool dynamic=false )
 	{
@@ -249,8 +247,7 @@ public class GameFonts : ScriptableObject
 	}
 	public int GetFontSize( e_Languages language, FontSizeCategory size )
 	{
-		FontAlphabet alphabet = GetAlphabet( language );
-		return GetFontSize( alphabet, size );
+		return GetFontSize( GetAlphabet( language ), size );
 	}
 	/// <summary>
 	/// The maximum starts at 0, so the DYNAMIC -1 never counts. For example, sizes 24, 32 and -1
@@ -269,8 +266,7 @@ public class GameFonts : ScriptableObject
 	
 	public int GetMaxFontSize( e_Languages language )
 	{
-		FontAlphabet alphabet = GetAlphabet( language );
-		return GetMaxFontSize( alphabet );
+		return GetMaxFontSize( GetAlphabet( language ) );
 	}
 	
 	/// <summary>

@@ -549,8 +549,7 @@ public class GameHUD : MonoBehaviour
 				clockMinutes.SetActive(false);
 				clockSeconds.SetActive(false);
 				injuryTime.SetActive(!hidden);
-				var text = LocalizationManager._ == null ? "INJURY TIME": LocalizationManager._.GetLocalizedText("InjuryTime");
-				injuryTime.text = text;
+				injuryTime.text = LocalizationManager._ == null ? "INJURY TIME": LocalizationManager._.GetLocalizedText("InjuryTime");
 			}
 			break;
 		case INFINITE:

@@ -23,9 +23,7 @@ public class NetInputSharing : MonoBehaviour
 			if( _framesTiming.Count <= 0)
 				return -1;
 
-			float ping = _pingAverage.Get();
-
-            return (int)ping;
+            return (int)_pingAverage.Get();
         }
     }
     public static int pingAsFrames
@@ -38,8 +36,7 @@ public class NetInputSharing : MonoBehaviour
             float ping = _pingAverage.Get();
             // Round-trip milliseconds to frames, rounded up: at 60 frames per second, 50 ms gives
             // 3.
-            int numFrames = Mathf.CeilToInt(ping / 1000f * Platform.framesPerSec);
-            return numFrames;
+            return Mathf.CeilToInt(ping / 1000f * Platform.framesPerSec);
         }
     }
 

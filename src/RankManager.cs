@@ -78,7 +78,7 @@ public static class RankManager
         if (localTime[currentRankingID] < 0) { return false; }
 
         DateTime networkDateTime = new DateTime(GetNetworkTime(),DateTimeKind.Utc);
-        DateTime prevDateTime = new DateTime(localTime[currentRankingID]*((long) TimeSpan.TicksPerSecond) + epoch);
+        DateTime prevDateTime = new DateTime(localTime[currentRankingID]*TimeSpan.TicksPerSecond + epoch);
 
         return CheckForReset(prevDateTime,networkDateTime);
     }
@@ -243,8 +243,7 @@ public static class RankManager
             {
                 using (StreamReader sr = new StreamReader(fs))
                 {
-                    string str = sr.ReadToEnd();
-                    DeserialiseLocalData(str);
+                    DeserialiseLocalData(sr.ReadToEnd());
                 }
             }
         }
@@ -517,8 +516,7 @@ public static class RankManager
         {
             Debug.Log ("$$$$ RANK MANAGER: PREVIOUS MATCH HARD QUIT");
 
-            int nr = Mathf.Max (OwnRanking - 200, 0);
-            OwnRanking = nr;
+            OwnRanking = Mathf.Max (OwnRanking - 200, 0);
 
             Debug.Log ("$$$$ RANK MANAGER: NEW RATING = " + OwnRanking);		
         }

@@ -77,8 +77,7 @@ public class UGameRecorder {
 
 			record.frameTime = Platform.gameTime;
 			for( int i = 0 ; i < m_targets.Count ; ++ i ) {
-				FrameStateRecord frameState = m_targets[i].SaveState();
-				record.frameRecords.Add( frameState );
+				record.frameRecords.Add( m_targets[i].SaveState() );
 			}
 			m_records.AddLast( record );
 		}

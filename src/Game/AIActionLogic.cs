@@ -77,13 +77,12 @@ namespace Game {
 					Vector3 ponPoint = onPoint-opos;
 					float distPath = ponPoint.magnitude;
 					float distTarget = dir.magnitude*prams[1];
-					float lpath = distPath;
 					// prams[1] is measured in steps of dir, so it is scaled by magnitude to test
 					// the 5 to 40 range.
-					if ( prams[1] * magnitude >=testDistMin && prams[1] * magnitude <=testDistMax && lpath < leastPath && distPath-distTarget < tolerance && distPath < threshold ) {
+					if ( prams[1] * magnitude >=testDistMin && prams[1] * magnitude <=testDistMax && distPath < leastPath && distPath-distTarget < tolerance && distPath < threshold ) {
 						// Storing 75% of the path means a later candidate must be clearly closer
 						// to replace this one.
-						leastPath = lpath*0.75f;
+						leastPath = distPath*0.75f;
 						leastPathTargetDist = prams[1];
 						result = po;
 					}
@@ -185,8 +184,7 @@ namespace Game {
 					// speed 10.
 					Vector3 velPassN = passSpeed * (passTarget - fromPos).normalized;
 					if ( friendTime < ps.passTime - Tunables.passSearchMargin*0 ) {
-						bool pass = CheckPass( player, fromPos, velPassN, ps.passTime );
-						if ( pass ) {
+						if ( CheckPass( player, fromPos, velPassN, ps.passTime ) ) {
 							ps.outdir = offset+targetAngle;
 							yield break;
 						}
@@ -258,8 +256,7 @@ namespace Game {
 						continue;
 					}
 				}
-				bool good = AIActionLogic.CheckDribbleDirection( player, mySpeed, nextContactPosition, margin );
-				if ( good ) {
+				if ( AIActionLogic.CheckDribbleDirection( player, mySpeed, nextContactPosition, margin ) ) {
 					ds.outdir = offset+targetAngle;
 					ds.point = nextContactPosition;
 					yield break;

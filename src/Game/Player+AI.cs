@@ -316,8 +316,7 @@ namespace Game
 			yield return _TrapAI_(t);
 			playerPlatform.AnimKick();
 
-			Vector3 pp = Ball.@_.pos + D;
-			Ball.@_.ShootBall(pp, captain.finalAIDecision.aiPassTime, Vector3.zero);
+			Ball.@_.ShootBall(Ball.@_.pos + D, captain.finalAIDecision.aiPassTime, Vector3.zero);
 			captain.finalAIDecision.aiPassStart = Platform.gameTime;
 
 			Master.@_.ClearPossessor(this);

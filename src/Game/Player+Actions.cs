@@ -407,8 +407,7 @@ namespace Game
                 // ball spot, the direction is zero and the target is the ball spot.
                 var extraRange = (captain.tacticalPositionOffset.magnitude) / 3f + 5f;
                 var idealPosition = GetTacticalPosition() - Referee._.setPlayBallPosition;
-                var ret = Referee._.setPlayBallPosition + idealPosition.normalized * extraRange;
-                return ret;
+                return Referee._.setPlayBallPosition + idealPosition.normalized * extraRange;
             });
         }
 
@@ -421,8 +420,7 @@ namespace Game
                 // at the same offset.
                 var extraRange = (captain.tacticalPositionOffset.magnitude) / 3f + 6f;
                 var idealPosition = GetTacticalPosition() - Referee._.setPlayBallPosition;
-                var ret = Referee._.setPlayBallPosition + idealPosition.normalized * extraRange;
-                return ret;
+                return Referee._.setPlayBallPosition + idealPosition.normalized * extraRange;
             });
         }
 
@@ -859,8 +857,7 @@ namespace Game
         public IEnumerable _WallJump_()
         {
             yield return initialised;
-            var time = (float)Platform.rand() * 0.3f;
-            yield return _Pause_(time);
+            yield return _Pause_(Platform.rand() * 0.3f);
             // The kick animation sits in two of the four cases, so it comes up more often than the
             // other two.
             switch (Platform.randInt(4))
@@ -1052,8 +1049,7 @@ namespace Game
                     {
                         if ((Ball._.pos.z > 0) == player.captain.playUpwards)
                         {
-                            float rnd = Platform.rand();
-                            if (rnd < 0.1f)
+                            if (Platform.rand() < 0.1f)
                             {
                                 yield return AIActionLogic._InterceptTimeSearch_(player, player.pace * 0.5f, -0.3f, 0, 32);
                                 if (AIActionLogic.dribbleSearchState.found >= 0)

@@ -209,14 +209,13 @@ namespace Game
 						// Finds where the line from the ball along the stick crosses the goal line
 						// through targetGoalPosition along X. The resulting x is the predicted
 						// shot point.
-						float x = Intersects.LineLineIntersect((Vec3)Ball._.pos, (Vec3)stick, (Vec3)captain.other.targetGoalPosition, (Vec3)Vector3x.X).x;
+						float x = Intersects.LineLineIntersect(Ball._.pos, stick, captain.other.targetGoalPosition, Vector3x.X).x;
 						x = Mathf.Clamp(x, -Tunables.goalHalfWidth, Tunables.goalHalfWidth);
 						// Eases aim 3% of the way to the new target each frame, so the keeper
 						// drifts rather than snapping. For example, aim 0 and target 2 gives 0.06.
 						aim += (x - aim) * 0.03f;
 						float targetX = aim + movement;
-						float actualX = pos.x;
-						float speed = targetX - actualX;
+						float speed = targetX - pos.x;
 						// Speed is twice the gap between the goal x and the current x. For
 						// example, a goal of 1.0 and pos.x of 0.4 gives vel.x = 1.2.
 						vel = new Vector3(speed * 2, 0, 0);
@@ -641,10 +640,9 @@ namespace Game
 			// sleep for the duration of the time it will take the ball to reach next desination
 			if (Debugging.DAFy())
 			{
-				Vector3 newVel = vel;
 				// The pause scales with speed, clamped to [0.2, 0.4]. For example, speed 3 gives
 				// 0.3 s.
-				float dafiedTime = Mathf.Clamp(newVel.magnitude / 10f, 0.2f, 0.4f);
+				float dafiedTime = Mathf.Clamp(vel.magnitude / 10f, 0.2f, 0.4f);
 				yield return _PauseWait_(dafiedTime, allowInterruption:false);
 				interruptable = true;
 			}
@@ -868,12 +866,10 @@ namespace Game
 				// If the two players are moving against each other, this player's velocity is
 				// replaced by 40% of the knocker's velocity along the line between them. Otherwise
 				// that 40% is added.
-				float a = Vector3.Dot(knocker.vel, vel);
-				if (a < 0) {
+				if (Vector3.Dot(knocker.vel, vel) < 0) {
 					vel = Vector3.Project(knocker.vel, displacement) * 0.4f;
 				} else {
-					Vector3 addition = Vector3.Project(knocker.vel, displacement) * 0.4f;
-					vel += addition;
+					vel += Vector3.Project(knocker.vel, displacement) * 0.4f;
 				}
 				if (andBall && touchingBall) 
 				{

@@ -86,8 +86,7 @@ public partial class Player : Entity
 			
 			// The side term scales with the ball's lateral offset, steering the kicked ball back
 			// toward the player's line of travel.
-			var kick = dribbleBallVel + (side*sideDistance*Tunables.@_.dribbling.magnetCentreCorrection).Round(1000f);
-			Ball.@_.vel = kick;
+			Ball.@_.vel = dribbleBallVel + (side*sideDistance*Tunables.@_.dribbling.magnetCentreCorrection).Round(1000f);
 			
 			// The spin axis is horizontal and perpendicular to the ball's ground travel.
 			Ball.@_.angularPhysics.angularVelocity += Vector3.Cross(Vector3.up, Ball.@_.vel.ZeroY())*Tunables.@_.dribbling.tapSpinFactor;
@@ -413,9 +412,7 @@ public partial class Player : Entity
 
 	public float ChaseBall(Vector3 v)
 	{
-		var rt = RunTowards(v);
-		
-		return rt;
+		return RunTowards(v);
 	}
 
 	/// <summary>
@@ -490,9 +487,8 @@ public partial class Player : Entity
 		{
 			if (Master.@_.currentPossessor == null) break;
 	
-			var cp = Master.@_.currentPossessor as Player;
 			// A player touching the ball while nearer to it than the possessor strips possession.
-			if (ballDistance < cp.ballDistance)
+			if (ballDistance < Master.@_.currentPossessor.ballDistance)
 			{
 				Master.@_.ClearAnyPossessorAndNotify();
 				break;
@@ -758,7 +754,7 @@ public partial class Player : Entity
 			{
 				waitingAirBall = 0f;
 
-				yield return _ChaseKnocker_(Master.@_.currentPossessor as Player);
+				yield return _ChaseKnocker_(Master.@_.currentPossessor);
 			}
 			else
 			{

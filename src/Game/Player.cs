@@ -885,8 +885,7 @@ namespace Game
 
         public float StrafeTowardsAndStop ( Vector3 target, float speed, Vector3 face )
         {
-            float d = RunTowardsSimple ( target, speed, face );
-            return d;
+            return RunTowardsSimple ( target, speed, face );
         }
 
         #endregion

@@ -64,7 +64,7 @@ namespace UnityEngine
             GameObject src = original as GameObject ?? (original as Component)?.gameObject;
             if (src == null)
             {
-                Object copy = (Object)((Object)original).MemberwiseClone();
+                Object copy = (Object)original.MemberwiseClone();
                 copy.destroyPending = false;
                 copy.name = original.name + "(Clone)";
                 return (T)copy;

@@ -19,8 +19,7 @@ public class WidgetTests
 
 	static LocalizedText Label(string name, Component parent = null)
 	{
-		var t = Add<Text>(name, parent);
-		return t.gameObject.AddComponent<LocalizedText>();
+		return Add<Text>(name, parent).gameObject.AddComponent<LocalizedText>();
 	}
 
 	static void Frames(int n) { for (int i = 0; i < n; i++) EngineLoop.Frame(); }

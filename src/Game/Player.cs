@@ -584,7 +584,7 @@ namespace Game
             this.AngularVelocityUpdate ();
             // Update Intercept state
 
-            if ( ( Frame.frameCount % 11 ) == this.spot )
+            if ( ( Frame.frameCount % Tunables.MaxTeamSize ) == this.spot )
             {
                 this.InterceptCalculation ();
             }

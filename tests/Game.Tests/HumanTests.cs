@@ -25,7 +25,7 @@ public class HumanTests : IDisposable
 
 	static void Until(Func<bool> done, float seconds)
 	{
-		for (int i = 0; i < seconds * 60 && !done(); i++)
+		for (int i = 0; i < seconds * Platform.framesPerSec && !done(); i++)
 			EngineLoop.Frame();
 		Assert.True(done(), "timed out");
 	}

@@ -8,14 +8,14 @@ public class PlayerTests
 {
 	static void Until(Func<bool> done, float seconds)
 	{
-		for (int i = 0; i < seconds * 60 && !done(); i++)
+		for (int i = 0; i < seconds * Platform.framesPerSec && !done(); i++)
 			EngineLoop.Frame();
 		Assert.True(done(), "timed out");
 	}
 
 	static void Frames(float seconds)
 	{
-		for (int i = 0; i < seconds * 60; i++)
+		for (int i = 0; i < seconds * Platform.framesPerSec; i++)
 			EngineLoop.Frame();
 	}
 

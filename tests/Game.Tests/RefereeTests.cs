@@ -10,7 +10,7 @@ public class RefereeTests
 
 	static void Until(Func<bool> done, float seconds)
 	{
-		for (int i = 0; i < seconds * 60 && !done(); i++)
+		for (int i = 0; i < seconds * Platform.framesPerSec && !done(); i++)
 			EngineLoop.Frame();
 		Assert.True(done(), "timed out");
 	}
